@@ -23,11 +23,7 @@ public class csMainMenu : MenuBase
         tfBuild.text = "Build Version " + mainGame.strBuildVersion + "-" + mainGame.strSaveVersion;
     }
 
-    /// <summary>
-    /// Lowercase name, so Unity does not call this as the OnEnable message; selection on enable
-    /// comes only from other callers.
-    /// </summary>
-    private void onEnable()
+    private void OnEnable()
     {
         EventSystem.current.SetSelectedGameObject(goNew);
     }
