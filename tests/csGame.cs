@@ -39,7 +39,8 @@ public class csGame : IDisposable
         foreach (string strCommand in arrCommands)
         {
             string strOut = commands.Run(strCommand);
-            Assert.DoesNotContain("exception:", strOut);
+            // Only show prints; anything else said is a command that could not be done.
+            Assert.True(strCommand == "show" || strOut.Replace("The game has quit.\n", "") == "", strCommand + ": " + strOut);
             strAll += strOut;
         }
         return strAll;
@@ -79,12 +80,12 @@ public class csGame : IDisposable
     /// <summary>Lets the line finish appearing, then clicks the text box for the next one.</summary>
     public void NextLine()
     {
-        Do("wait 2", "click " + TALK, "wait 0.5");
+        Do("wait 3", "click " + TALK, "wait 0.5");
     }
 
     public void Dispose()
     {
         EngineHost.CloseLog();
-        try { Directory.Delete(strData, true); } catch (IOException) { }
+        if (Environment.GetEnvironmentVariable("KEEP_GAME_DATA") == null) { try { Directory.Delete(strData, true); } catch (IOException) { } }
     }
 }
