@@ -204,8 +204,10 @@ public class csCommands
         {
             return strWhy;
         }
+        // Pressed in one frame and released in the next, where the click happens, as with a mouse.
         Input.PressMouseButton(0);
         EngineHost.QueuePointer(() => EventSystem.current.PointerDown(v2Point));
+        Frame();
         EngineHost.QueuePointer(() => EventSystem.current.PointerUp(v2Point));
         Frame();
         return null;

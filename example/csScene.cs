@@ -160,6 +160,10 @@ public partial class csScene
         mainGame.goFrame = Img("Frame", goCanvas, 0, 0, 1920, 1200, "frame", false).gameObject;
 
         BuildDB();
+
+        // The game object comes last, so that the scripts under the canvas get their Start (the
+        // backlog's language listener among them) before csMainGame.Start hides the menus.
+        goGame.transform.SetAsLastSibling();
     }
 
     private csAudioPlayer MakeAudio(string strName, GameObject goParent, string[] arrClips, float fLength)
@@ -306,6 +310,7 @@ public partial class csScene
         GameObject goSkip = Node("SkipPuzzle", goHud, -850, 370, 160, 80);
         csTimedButton timed = goSkip.AddComponent<csTimedButton>();
         timed.mainGame = mainGame;
+        timed.iTimeSeconds = 5;
         timed.mButton = Btn("Button", goSkip, 0, 10, 140, 50, "Skip puzzle", timed.OnSkip);
         timed.mScrollbar = Node("Timer", goSkip, 0, -30, 140, 10).AddComponent<Scrollbar>();
         mainGame.m_goSkipPuzzles = goSkip;
@@ -342,6 +347,13 @@ public partial class csScene
                 new csChoiceDialog.cChoiceRow { strText = "Choice_Path_Left", strStepName = "Left_Path" },
                 new csChoiceDialog.cChoiceRow { strText = "Choice_Path_Right", strStepName = "Hall" },
                 new csChoiceDialog.cChoiceRow { strText = "Choice_Path_Stay", strStepName = "" },
+                new csChoiceDialog.cChoiceRow { strText = "Story_Choice_Detour", strStepName = "Story_Fork" },
+            } },
+            new csChoiceDialog.cChoice { strChoiceName = "Story_Choice", arrChoiceRows = new[]
+            {
+                new csChoiceDialog.cChoiceRow { strText = "Story_Choice_Well", strStepName = "Story_Well" },
+                new csChoiceDialog.cChoiceRow { strText = "Story_Choice_Home", strStepName = "Story_Back" },
+                new csChoiceDialog.cChoiceRow { strText = "Story_Choice_Wait", strStepName = "" },
             } },
         };
         mainGame.goChoiceDialog = goChoice;
@@ -418,6 +430,7 @@ public partial class csScene
         {
             Item("letter", 0), Item("key", -1), Item("lamp", -1), Item("rope", -1), Item("coin", -1), Item("map", -1), Item("gem", -1),
         };
+        LinkWorldInventory();
     }
 
     private csInventory.InventoryItem Item(string strName, int iPicture)

@@ -43,8 +43,7 @@ public class csDiary : csPuzzleBase
 
     void onEventMainMenuEnter()
     {
-        // Only the local index is reset here; mainGame is not notified, so the next Init still
-        // reads its own stored page.
+        // csMainGame resets its stored pages on the main menu too, so the next Init reads page 0.
         m_iCurrentPage = 0;
     }
 

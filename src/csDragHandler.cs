@@ -199,10 +199,8 @@ public class csDragHandler : MonoBehaviour, IDragHandler, IEventSystemHandler, I
         if (v2ConstraintsY.x != 0 || v2ConstraintsY.y != 0)
         {
             v2ConstraintsY_outter = v2ConstraintsY;
-            // Y limits use the width factor too, not fMultHeight, so they match the reference only
-            // when the aspect ratio is the same.
-            v2ConstraintsY_outter.x *= 1 / fMult;
-            v2ConstraintsY_outter.y *= 1 / fMult;
+            v2ConstraintsY_outter.x *= 1 / fMultHeight;
+            v2ConstraintsY_outter.y *= 1 / fMultHeight;
 
             v2ConstraintsY_outter.x += Screen.height / 2f;
             v2ConstraintsY_outter.y += Screen.height / 2f;

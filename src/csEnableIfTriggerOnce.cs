@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Shows goTarget on each enable when the named event is recorded as a world presence.
+/// Shows goTarget on each enable when the named event's world presence equals
+/// bEnableIfTreggeredOnce.
 /// </summary>
 public class csEnableIfTriggerOnce : MonoBehaviour
 {
@@ -17,8 +18,6 @@ public class csEnableIfTriggerOnce : MonoBehaviour
         {
             csMainGame = FindObjectOfType<csMainGame>();
         }
-        // bEnableIfTreggeredOnce is not read, so the target is always shown when the event is
-        // present.
-        goTarget.SetActive(csMainGame.GetHasWorldPresence(strTriggerOnceName));
+        goTarget.SetActive(csMainGame.GetHasWorldPresence(strTriggerOnceName) == bEnableIfTreggeredOnce);
 	}
 }

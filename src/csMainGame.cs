@@ -681,11 +681,17 @@ public class csMainGame : MonoBehaviour
 								
 				HideAllBackgrounds();
 				// Clearing the step makes GetSaveAvailable false and makes OnMenuExit offer
-				// quitting instead of returning to the main menu.
+				// quitting instead of returning to the main menu; the step left starts at its
+				// first line when it is played again.
+				if (m_gameStepCur != null)
+				{
+					m_gameStepCur.iCurSubstep = 0;
+				}
 				m_gameStepCur = null;
 
 				m_csInventory.OnClear();
 				m_arrStrWorldPresence = new List<string>();
+				InitDiaryPages();
 
 				m_csLog.Init();
 
@@ -717,6 +723,14 @@ public class csMainGame : MonoBehaviour
 							AddWorldPresence(m_gameStepCur.strName, true);
 						}
 
+						// pending store
+						if (gameStepPending != null)
+						{
+							// The pending step becomes current before the checks below, which
+							// therefore look at the step being reached.
+							m_gameStepCur = gameStepPending;
+						}
+
 						// Steps with iBG under 1000 are scene steps; NotifySeenStepName returning
 						// true marks one never seen before, which stops skip mode so unseen text
 						// is not skipped. An iBG of exactly 1000 matches neither this test nor the
@@ -736,14 +750,6 @@ public class csMainGame : MonoBehaviour
 						}
 							
 						
-						// pending store
-						if (gameStepPending != null)
-						{
-							// The pending step becomes current only after the checks above, which
-							// therefore look at the step being left.
-							m_gameStepCur = gameStepPending;
-						}
-
 						// steam story progress
 						if (m_gameStepCur.strSteam != null)
 						{
@@ -1925,12 +1931,18 @@ public class csMainGame : MonoBehaviour
 		
 		// close the puzzle if open
 		ShowPuzzle(false);
+		foreach (PuzzleInfo pInfo in m_arrPuzzles)
+		{
+			pInfo.go.GetComponent<csPuzzleBase>().SetLocale(strLocale);
+		}
 		
 		// reload the game step for updated text
 		if (m_gameStepCur != null)
 		{
-			// The step is fetched again so its text comes from the new locale.
+			// The step is fetched again so its text comes from the new locale, at the same line.
+			int iCurSubstep = m_gameStepCur.iCurSubstep;
 			m_gameStepCur = m_csDB.getGameStep(m_gameStepCur.strName);
+			m_gameStepCur.iCurSubstep = iCurSubstep;
 		}
 
 
@@ -1984,6 +1996,9 @@ public class csMainGame : MonoBehaviour
 		goChoiceDialog.GetComponent<csChoiceDialog>().SetShowDialog(true, strChoice);
 		// Showing a choice resets the step to its first substep.
 		m_gameStepCur.iCurSubstep = 0;	
+		// A step's choice ends autoplay and skip too, so the player must pick.
+		m_csCharTalk.SetAutoPlayEnabled(false);
+		m_csCharTalk.SetSkipToEnabled(false);
 	}
 
 	// world presence markers

@@ -111,8 +111,8 @@ public class csPuzzleLock : csPuzzleBase
             m_bInited = true;
 
             // The original text is kept as the localization key so later locale changes translate
-            // from it, not from translated text.
-            m_strPreLocDescr = tfDescription.text;
+            // from it, not from translated text; an Init after the main menu or a load keeps it.
+            m_strPreLocDescr = m_strPreLocDescr ?? tfDescription.text;
             tfDescription.text = mainGame.getLoc(m_strPreLocDescr);
 
         }

@@ -149,6 +149,7 @@ public class csPuzzleMoveBlocks : csPuzzleBase {
 
     public override void SetSaveState(List<float> saveData)
     {
+        m_arrSaveData = saveData;
         print("csPuzzleMoveBlocks::SetSaveState m_bInited = " + m_bInited + ", this.name = " + this.name + ", m_arrSaveData.Count = " + ((m_arrSaveData == null) ? "null" : m_arrSaveData.Count.ToString()));
     }
 

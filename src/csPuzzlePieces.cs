@@ -116,7 +116,7 @@ public class csPuzzlePieces : csPuzzleBase, IEndDragHandler, IDropHandler
         print("csPuzzlePieces::SetLocale " + strLocale);
         if (m_bInited && strItemActivateLock != null && strItemActivateLock != "" && tfInfo != null)
         {
-            tfInfo.text = mainGame.getLoc(strPreActivateLock);
+            tfInfo.text = mainGame.getLoc(m_bActivated ? strPostActivateLock : strPreActivateLock);
         }
     }
 

@@ -51,6 +51,7 @@ namespace UnityEngine
             Input.Reset();
             Screen.Reset();
             Cursor.Reset();
+            RenderTexture.active = null;
             Steamworks.SteamUserStats.Reset();
             Application.persistentDataPath = strDataPath;
             Directory.CreateDirectory(strDataPath);

@@ -126,13 +126,22 @@ namespace UnityEngine
     {
         public virtual int width { get; protected set; }
         public virtual int height { get; protected set; }
+        /// <summary>The pixels, row by row from the bottom; null while every pixel is m_cFill.</summary>
         internal Color[] m_arrPixels;
+        internal Color m_cFill;
 
         internal Color Pixel(int x, int y)
         {
+            if (m_arrPixels == null) return m_cFill;
             x = Mathf.Clamp(x, 0, width - 1);
             y = Mathf.Clamp(y, 0, height - 1);
             return m_arrPixels[y * width + x];
+        }
+
+        internal Color[] Pixels()
+        {
+            if (m_arrPixels == null) m_arrPixels = Enumerable.Repeat(m_cFill, width * height).ToArray();
+            return m_arrPixels;
         }
     }
 
@@ -146,16 +155,19 @@ namespace UnityEngine
             width = w;
             height = h;
             m_format = format;
-            m_arrPixels = Enumerable.Repeat(format == TextureFormat.RGB24 ? Color.black : Color.clear, w * h).ToArray();
+            m_cFill = format == TextureFormat.RGB24 ? Color.black : Color.clear;
         }
 
+        private Color Stored(Color c) => m_format == TextureFormat.RGB24 ? new Color(c.r, c.g, c.b, 1) : c;
+
         public Color GetPixel(int x, int y) => Pixel(x, y);
-        public Color[] GetPixels(int iMip = 0) => (Color[])m_arrPixels.Clone();
+        public Color[] GetPixels(int iMip = 0) => (Color[])Pixels().Clone();
         public void SetPixels(Color[] arr, int iMip = 0)
         {
-            for (int i = 0; i < m_arrPixels.Length && i < arr.Length; i++) m_arrPixels[i] = m_format == TextureFormat.RGB24 ? new Color(arr[i].r, arr[i].g, arr[i].b, 1) : arr[i];
+            Color[] arrPixels = Pixels();
+            for (int i = 0; i < arrPixels.Length && i < arr.Length; i++) arrPixels[i] = Stored(arr[i]);
         }
-        public void SetPixel(int x, int y, Color c) { m_arrPixels[y * width + x] = c; }
+        public void SetPixel(int x, int y, Color c) { Pixels()[y * width + x] = Stored(c); }
         public void Apply() { }
 
         public Color GetPixelBilinear(float u, float v)
@@ -172,14 +184,20 @@ namespace UnityEngine
         public void ReadPixels(Rect source, int iDestX, int iDestY, bool bRecalculateMipMaps = true)
         {
             Texture src = RenderTexture.active;
+            if ((src == null || src.m_arrPixels == null) && iDestX == 0 && iDestY == 0 && source.width >= width && source.height >= height)
+            {
+                m_arrPixels = null;
+                m_cFill = Stored(src == null ? Color.black : src.m_cFill);
+                return;
+            }
+            Color[] arrPixels = Pixels();
             for (int y = 0; y < (int)source.height; y++)
             {
                 for (int x = 0; x < (int)source.width; x++)
                 {
                     int dx = iDestX + x, dy = iDestY + y;
                     if (dx >= width || dy >= height) continue;
-                    Color c = src != null ? src.Pixel((int)source.x + x, (int)source.y + y) : Color.black;
-                    m_arrPixels[dy * width + dx] = m_format == TextureFormat.RGB24 ? new Color(c.r, c.g, c.b, 1) : c;
+                    arrPixels[dy * width + dx] = Stored(src != null ? src.Pixel((int)source.x + x, (int)source.y + y) : Color.black);
                 }
             }
         }
@@ -189,10 +207,10 @@ namespace UnityEngine
         public byte[] GetRawTextureData()
         {
             int n = BytesPerPixel;
-            byte[] arr = new byte[m_arrPixels.Length * n];
-            for (int i = 0; i < m_arrPixels.Length; i++)
+            byte[] arr = new byte[width * height * n];
+            for (int i = 0; i < width * height; i++)
             {
-                Color32 c = m_arrPixels[i];
+                Color32 c = m_arrPixels == null ? m_cFill : m_arrPixels[i];
                 arr[i * n] = c.r; arr[i * n + 1] = c.g; arr[i * n + 2] = c.b;
                 if (n == 4) arr[i * n + 3] = c.a;
             }
@@ -202,10 +220,11 @@ namespace UnityEngine
         public void LoadRawTextureData(byte[] arr)
         {
             int n = BytesPerPixel;
-            if (arr == null || arr.Length < m_arrPixels.Length * n) throw new UnityException("LoadRawTextureData: not enough data provided (will result in overread).");
-            for (int i = 0; i < m_arrPixels.Length; i++)
+            Color[] arrPixels = Pixels();
+            if (arr == null || arr.Length < arrPixels.Length * n) throw new UnityException("LoadRawTextureData: not enough data provided (will result in overread).");
+            for (int i = 0; i < arrPixels.Length; i++)
             {
-                m_arrPixels[i] = new Color32(arr[i * n], arr[i * n + 1], arr[i * n + 2], n == 4 ? arr[i * n + 3] : (byte)255);
+                arrPixels[i] = new Color32(arr[i * n], arr[i * n + 1], arr[i * n + 2], n == 4 ? arr[i * n + 3] : (byte)255);
             }
         }
     }
@@ -219,7 +238,7 @@ namespace UnityEngine
         {
             width = w;
             height = h;
-            m_arrPixels = new Color[w * h];
+            m_cFill = Color.clear;
         }
         public static RenderTexture GetTemporary(int w, int h, int iDepth) => new RenderTexture(w, h, iDepth);
         public static void ReleaseTemporary(RenderTexture rt) { }
@@ -238,6 +257,10 @@ namespace UnityEngine
         /// <summary>Copies the pixels, scaled to the target's size; no shader runs.</summary>
         public static void Blit(Texture source, RenderTexture dest, Material mat)
         {
+            dest.m_arrPixels = null;
+            dest.m_cFill = source.m_cFill;
+            if (source.m_arrPixels == null) return;
+            dest.Pixels();
             for (int y = 0; y < dest.height; y++)
                 for (int x = 0; x < dest.width; x++)
                     dest.m_arrPixels[y * dest.width + x] = source.Pixel(x * source.width / dest.width, y * source.height / dest.height);
