@@ -140,6 +140,10 @@ public class StartTests
 
             game.Do("click " + csGame.TALK + "/Config", "wait 1.5", "click Canvas/Menus/Config/Exit", "key Space", "wait 1.5");
             Assert.True(game.Shown(csGame.MAIN_MENU));
+
+            // left on its second line, the first step starts again at its first line
+            game.Do("click " + csGame.MAIN_MENU + "/New", "wait 1.5");
+            Assert.Contains("\"Anna\"", game.Line(csGame.TALK + "/TalkSmall/Name"));
         }
     }
 }
