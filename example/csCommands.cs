@@ -272,7 +272,7 @@ public class csCommands
             Image im = go.GetComponent<Image>();
             if (im != null && im.enabled && im.sprite != null)
             {
-                sbLine.Append(" [" + im.sprite.name + "]");
+                sbLine.Append(" [" + (string.IsNullOrEmpty(im.sprite.name) ? "picture " + im.sprite.rect.width + "x" + im.sprite.rect.height : im.sprite.name) + "]");
             }
             RawImage raw = go.GetComponent<RawImage>();
             if (raw != null && raw.enabled && raw.texture != null)
