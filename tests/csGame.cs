@@ -86,6 +86,6 @@ public class csGame : IDisposable
     public void Dispose()
     {
         EngineHost.CloseLog();
-        if (Environment.GetEnvironmentVariable("KEEP_GAME_DATA") == null) { try { Directory.Delete(strData, true); } catch (IOException) { } }
+        try { Directory.Delete(strData, true); } catch (IOException) { }
     }
 }
