@@ -239,9 +239,6 @@ namespace UnityEngine
         internal static void CancelInvoke(MonoBehaviour owner, string strMethod) =>
             m_arrInvokes.RemoveAll(i => i.owner == owner && (strMethod == null || i.strMethod == strMethod));
 
-        internal static bool IsInvoking(MonoBehaviour owner, string strMethod) =>
-            m_arrInvokes.Any(i => i.owner == owner && i.strMethod == strMethod);
-
         // ---- coroutines
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
         {

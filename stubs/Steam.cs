@@ -20,7 +20,11 @@ namespace Steamworks
             return true;
         }
 
-        public static bool SetAchievement(string strName) => m_setAchieved.Add(strName) || true;
+        public static bool SetAchievement(string strName)
+        {
+            m_setAchieved.Add(strName);
+            return true;
+        }
 
         /// <summary>Achievements set since the last StoreStats count as stored from here on.</summary>
         public static bool StoreStats()

@@ -11,7 +11,6 @@ namespace TMPro
 
     public struct TMP_CharacterInfo
     {
-        public char character;
         public bool isVisible;
         public int materialReferenceIndex;
         public int vertexIndex;
@@ -29,7 +28,7 @@ namespace TMPro
         public TMP_MeshInfo[] meshInfo = new TMP_MeshInfo[] { new TMP_MeshInfo { colors32 = new Color32[0] } };
     }
 
-    public class TMP_Text : MaskableGraphic
+    public class TMP_Text : Graphic
     {
         private string m_strText = "";
         private bool m_bMeshDirty = true;
@@ -55,7 +54,7 @@ namespace TMPro
             Color32[] arrColors = new Color32[str.Length * 4];
             for (int i = 0; i < str.Length; i++)
             {
-                textInfo.characterInfo[i] = new TMP_CharacterInfo { character = str[i], isVisible = !char.IsWhiteSpace(str[i]), vertexIndex = i * 4 };
+                textInfo.characterInfo[i] = new TMP_CharacterInfo { isVisible = !char.IsWhiteSpace(str[i]), vertexIndex = i * 4 };
             }
             for (int i = 0; i < arrColors.Length; i++) arrColors[i] = new Color32(255, 255, 255, 255);
             textInfo.meshInfo[0].colors32 = arrColors;

@@ -21,20 +21,14 @@ namespace UnityEngine.EventSystems
         public virtual bool IsActive() => isActiveAndEnabled;
     }
 
-    public class BaseEventData
+    public class PointerEventData
     {
-        public BaseEventData(EventSystem eventSystem) { }
-    }
-
-    public class PointerEventData : BaseEventData
-    {
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public PointerEventData(EventSystem eventSystem) { }
         public Vector2 position;
         public Vector2 delta;
         public Vector2 pressPosition;
         public GameObject pointerDrag;
         public GameObject pointerPress;
-        public GameObject pointerEnter;
         public List<GameObject> hovered = new List<GameObject>();
         public bool useDragThreshold = true;
         public bool dragging;
@@ -167,7 +161,6 @@ namespace UnityEngine.EventSystems
             foreach (GameObject go in p.hovered.Where(g => !arrNew.Contains(g)).ToList()) Execute<IPointerExitHandler>(go, h => h.OnPointerExit(p));
             foreach (GameObject go in arrNew.Where(g => !p.hovered.Contains(g)).Reverse().ToList()) Execute<IPointerEnterHandler>(go, h => h.OnPointerEnter(p));
             p.hovered = arrNew;
-            p.pointerEnter = goOver;
         }
     }
 }

@@ -71,7 +71,6 @@ namespace UnityEngine
         public static Color red => new Color(1, 0, 0, 1);
         public static Color green => new Color(0, 1, 0, 1);
         public static Color blue => new Color(0, 0, 1, 1);
-        public static Color yellow => new Color(1, 0.92f, 0.016f, 1);
         public static Color operator *(Color c, float f) => new Color(c.r * f, c.g * f, c.b * f, c.a * f);
         public static Color operator +(Color c, Color d) => new Color(c.r + d.r, c.g + d.g, c.b + d.b, c.a + d.a);
         public static bool operator ==(Color c, Color d) => Math.Abs(c.r - d.r) < 1e-5f && Math.Abs(c.g - d.g) < 1e-5f && Math.Abs(c.b - d.b) < 1e-5f && Math.Abs(c.a - d.a) < 1e-5f;
@@ -106,20 +105,16 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float Rad2Deg = (float)(180.0 / Math.PI);
-        public const float Deg2Rad = (float)(Math.PI / 180.0);
         public static float Abs(float f) => Math.Abs(f);
         public static int Abs(int i) => Math.Abs(i);
         public static float Max(float a, float b) => Math.Max(a, b);
         public static int Max(int a, int b) => Math.Max(a, b);
-        public static float Min(float a, float b) => Math.Min(a, b);
-        public static int Min(int a, int b) => Math.Min(a, b);
         public static float Clamp(float f, float min, float max) => f < min ? min : (f > max ? max : f);
         public static int Clamp(int i, int min, int max) => i < min ? min : (i > max ? max : i);
         public static float Clamp01(float f) => Clamp(f, 0f, 1f);
         public static float Floor(float f) => (float)Math.Floor(f);
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static float Pow(float f, float p) => (float)Math.Pow(f, p);
-        public static float Sin(float f) => (float)Math.Sin(f);
 
         /// <summary>Smooth value noise in [0, 1] over a lattice of hashed gradients.</summary>
         public static float PerlinNoise(float x, float y)

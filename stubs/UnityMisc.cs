@@ -167,7 +167,6 @@ namespace UnityEngine
             Color[] arrPixels = Pixels();
             for (int i = 0; i < arrPixels.Length && i < arr.Length; i++) arrPixels[i] = Stored(arr[i]);
         }
-        public void SetPixel(int x, int y, Color c) { Pixels()[y * width + x] = Stored(c); }
         public void Apply() { }
 
         public Color GetPixelBilinear(float u, float v)

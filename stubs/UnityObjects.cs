@@ -127,7 +127,6 @@ namespace UnityEngine
 
         /// <summary>The object's own rotation; parents' rotations are not added.</summary>
         public Quaternion rotation { get { return localRotation; } set { localRotation = value; } }
-        public Vector3 eulerAngles { get { return localRotation.eulerAngles; } set { localRotation = Quaternion.Euler(value); } }
 
         public Vector3 lossyScale
         {
@@ -221,11 +220,9 @@ namespace UnityEngine
         public void Invoke(string strMethod, float fTime) => EngineHost.AddInvoke(this, strMethod, fTime);
         public void CancelInvoke() => EngineHost.CancelInvoke(this, null);
         public void CancelInvoke(string strMethod) => EngineHost.CancelInvoke(this, strMethod);
-        public bool IsInvoking(string strMethod) => EngineHost.IsInvoking(this, strMethod);
 
         public Coroutine StartCoroutine(IEnumerator routine) => EngineHost.StartCoroutine(this, routine);
         public void StopCoroutine(IEnumerator routine) => EngineHost.StopCoroutine(this, routine);
-        public void StopAllCoroutines() => EngineHost.StopCoroutines(this);
     }
 
     public class Coroutine
@@ -245,6 +242,4 @@ namespace UnityEngine
         public WaitForSeconds(float fSeconds) { m_fSeconds = fSeconds; }
     }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    public class ScriptableObject : Object { }
 }

@@ -12,14 +12,12 @@ namespace UnityEngine.UI
         public Material material;
     }
 
-    public class MaskableGraphic : Graphic { }
-
-    public class Image : MaskableGraphic
+    public class Image : Graphic
     {
         public Sprite sprite;
     }
 
-    public class RawImage : MaskableGraphic
+    public class RawImage : Graphic
     {
         public Texture texture;
     }
@@ -29,8 +27,7 @@ namespace UnityEngine.UI
         public Color normalColor;
         public Color highlightedColor;
         public Color pressedColor;
-        public Color disabledColor;
-        public static ColorBlock defaultColorBlock => new ColorBlock { normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.white, disabledColor = Color.white };
+        public static ColorBlock defaultColorBlock => new ColorBlock { normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.white };
     }
 
     public class Selectable : UIBehaviour
