@@ -126,6 +126,7 @@ public class csMainGame : MonoBehaviour
 	private GameObject 			m_goCurrentPanel = null;	
 	private GameObject 			m_goPendingPanel = null;	
 	private bool 				m_bHasSkippedPuzzle = false;
+	private bool 				m_bSubstepItemsDone = false;
 
 
 	public static float BLACK_FG_FADE_SLOW_IN = .5f;
@@ -460,6 +461,10 @@ public class csMainGame : MonoBehaviour
 		{
 			m_csAudioPlayerMusic.PlayMusicIDX(true, newSave.iMusicIDX);
 		}
+		else
+		{
+			m_csAudioPlayerMusic.PlayMusicIDX(false, -1);
+		}
 
 		
 		// puzzles
@@ -483,6 +488,8 @@ public class csMainGame : MonoBehaviour
 		
 
 		m_bHasSkippedPuzzle = newSave.bHasSkippedPuzzle;		
+		// the saved inventory already holds the loaded line's item changes
+		m_bSubstepItemsDone = true;
 		// Pushed from a menu state, this goes through the menu-exit branch and rebuilds the world
 		// at the loaded step.
 		PushGameState(GAME_STATE_GAMEPLAY_RUNNING);
@@ -692,6 +699,11 @@ public class csMainGame : MonoBehaviour
 				m_csInventory.OnClear();
 				m_arrStrWorldPresence = new List<string>();
 				InitDiaryPages();
+				m_bHasSkippedPuzzle = false;
+				foreach (PuzzleInfo pInfo in m_arrPuzzles)
+				{
+					pInfo.go.GetComponent<csPuzzleBase>().SetSaveState(null);
+				}
 
 				m_csLog.Init();
 
@@ -729,6 +741,7 @@ public class csMainGame : MonoBehaviour
 							// The pending step becomes current before the checks below, which
 							// therefore look at the step being reached.
 							m_gameStepCur = gameStepPending;
+							m_bSubstepItemsDone = false;
 						}
 
 						// Steps with iBG under 1000 are scene steps; NotifySeenStepName returning
@@ -771,6 +784,7 @@ public class csMainGame : MonoBehaviour
 						if (gameStepPending != null)
 						{
 							m_gameStepCur = gameStepPending;
+							m_bSubstepItemsDone = false;
 						}
 
 						// Coming from a menu, the whole menu history is dropped so gameplay is the
@@ -1260,6 +1274,8 @@ public class csMainGame : MonoBehaviour
 		}
 		else
 		{
+			CancelInvoke("OnLoadNextStep");
+			CancelInvoke("FillInSubstep");
 			CleanStaticBGObjects();
 
 			SetActiveAndFade(false, goMainCharBG1, null, PANEL_FADE_TO_BLACK);
@@ -1308,14 +1324,14 @@ public class csMainGame : MonoBehaviour
 		print("csMainMenu::SwapAndFadeIn m_gameStepCur.iCurSubstep = " + m_gameStepCur.iCurSubstep + ", gameSubStep.strText = " + gameSubStep.strText);
 		SetActiveAndFade(true, goMainCharacterTalk, null, BLACK_FG_FADE_FAST_IN);
 
-		// add
-		if (!string.IsNullOrEmpty(gameSubStep.strItemAdd))
+		// add, once when the line is reached: showing it again (a menu, a load, a language) does not
+		if (!m_bSubstepItemsDone && !string.IsNullOrEmpty(gameSubStep.strItemAdd))
 		{
 			m_csInventory.OnCollectItem(gameSubStep.strItemAdd);
 		}
 
 		// delete
-		if (!string.IsNullOrEmpty(gameSubStep.strItemDelete))
+		if (!m_bSubstepItemsDone && !string.IsNullOrEmpty(gameSubStep.strItemDelete))
 		{
 
 			// Several items can be removed at once as a comma list, trimmed: "key, rope" removes
@@ -1327,6 +1343,7 @@ public class csMainGame : MonoBehaviour
 				m_csInventory.OnDeleteItem(itemName.Trim(), true);
 			}
 		}
+		m_bSubstepItemsDone = true;
 
 
 		// A substep with a choice shows the choice dialog instead of text, and it ends autoplay
@@ -1589,6 +1606,7 @@ public class csMainGame : MonoBehaviour
 		
 		// next substep in a series, or go to next step
 		m_gameStepCur.iCurSubstep++;		
+		m_bSubstepItemsDone = false;
 		if (m_gameStepCur.iCurSubstep < m_gameStepCur.arrSubSteps.Count)
 		{									
 			SetupGameStepVisuals(true, m_gameStepCur);
@@ -1611,6 +1629,8 @@ public class csMainGame : MonoBehaviour
 
 	public void OnSkipVideo()
 	{
+		// the step is left at its video line: the next visit starts at its first line
+		m_gameStepCur.iCurSubstep = 0;
 		PushGameState(GAME_STATE_GAMEPLAY_RUNNING, m_csDB.getGameStep(m_gameStepCur.strNextStep));		
 	}
 
@@ -1940,7 +1960,9 @@ public class csMainGame : MonoBehaviour
 		if (m_gameStepCur != null)
 		{
 			// The step is fetched again so its text comes from the new locale, at the same line.
+			// The copy left behind starts at its first line next time.
 			int iCurSubstep = m_gameStepCur.iCurSubstep;
+			m_gameStepCur.iCurSubstep = 0;
 			m_gameStepCur = m_csDB.getGameStep(m_gameStepCur.strName);
 			m_gameStepCur.iCurSubstep = iCurSubstep;
 		}

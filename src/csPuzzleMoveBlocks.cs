@@ -102,6 +102,10 @@ public class csPuzzleMoveBlocks : csPuzzleBase {
 
             for (int i = 0; i < arrPieces.Length; i++)
             {
+                // the first state, taken once, before any saved positions
+                if (arrPieceLocations.Count < arrPieces.Length)
+                    arrPieceLocations.Add(arrPieces[i].GetComponent<RectTransform>().anchoredPosition);
+
                 if (m_arrSaveData != null)
                 {
                     Vector3 vTg = arrPieces[i].transform.position;
@@ -111,8 +115,6 @@ public class csPuzzleMoveBlocks : csPuzzleBase {
                     vTg.y = m_arrSaveData[i * 2 + 1] * fRatioY;
                     arrPieces[i].transform.position = vTg;
                 }
-
-                arrPieceLocations.Add(arrPieces[i].GetComponent<RectTransform>().anchoredPosition);
 
                 // mark cur
                 for (int j = 0; j < arrAnswers.Length; j++)

@@ -62,6 +62,7 @@ public class csPuzzlePieces : csPuzzleBase, IEndDragHandler, IDropHandler
     private bool m_bInited;
     private bool m_bActivated;
     List<Vector3> arrPieceLocations = new List<Vector3>();
+    List<float> arrPieceTurns = new List<float>();
 
     // swap two puzzle pieces with mouse clicks
     private GameObject m_goSwapping;
@@ -96,12 +97,15 @@ public class csPuzzlePieces : csPuzzleBase, IEndDragHandler, IDropHandler
     //-----------------------------------------------------------------
     void onEventMainMenuEnter()
     {
-        // Pieces return to the positions recorded at first Init, so a new game or a load starts
-        // from the layout at first open.
+        // Pieces return to the positions and turns recorded at first Init, so a new game or a load
+        // starts from the first state.
         if (m_bInited)
         {
             for (int i = 0; i < arrPieces.Length; i++)
+            {
                 arrPieces[i].goPiece.GetComponent<RectTransform>().anchoredPosition = arrPieceLocations[i];
+                arrPieces[i].goPiece.transform.rotation = Quaternion.Euler(0, 0, arrPieceTurns[i]);
+            }
         }
         // Clearing m_bInited makes the next Init run the full first-time setup, which picks up
         // save data given to SetSaveState.
@@ -159,6 +163,12 @@ public class csPuzzlePieces : csPuzzleBase, IEndDragHandler, IDropHandler
             for (int i = 0; i < arrPieces.Length; i++)
             {
                 GameObject goI = arrPieces[i].goPiece;
+                // the first state, taken once, before any saved positions
+                if (arrPieceLocations.Count < arrPieces.Length)
+                {
+                    arrPieceLocations.Add((Vector3)goI.GetComponent<RectTransform>().anchoredPosition);
+                    arrPieceTurns.Add(goI.transform.rotation.eulerAngles.z);
+                }
                 if (m_arrSaveData != null)
                 {
                     Vector3 vI = new Vector3(m_arrSaveData[i * 3], m_arrSaveData[i * 3 + 1], 0.0f);
@@ -182,9 +192,6 @@ public class csPuzzlePieces : csPuzzleBase, IEndDragHandler, IDropHandler
                 }
 
                 goI.SetActive(m_bActivated);
-                // Locations are recorded after any restore, so resets return pieces to the loaded
-                // layout rather than the scene layout.
-                arrPieceLocations.Add((Vector3)goI.GetComponent<RectTransform>().anchoredPosition);
             }
 
             // A lock already opened earlier, as recorded in world presence, stays open after a

@@ -67,6 +67,12 @@ public class PuzzleTests
         game.Do("click Canvas/World/HUD/PauseMenu/Items/" + strItem, "wait 1");
     }
 
+    private static void ToMainMenu(csGame game)
+    {
+        Menu(game, "Config");
+        game.Do("click Canvas/Menus/Config/Exit", "wait 0.3", "click Canvas/YesNoDialog/Yes", "wait 1.5");
+    }
+
     /// <summary>Saves in slot 1 and goes back to the game, or loads slot 1.</summary>
     private static void Save(csGame game, bool bLoad)
     {
@@ -268,6 +274,14 @@ public class PuzzleTests
             game.Do("click Canvas/World/HUD/SkipPuzzle/Button");
             AssertSolvedAndBack(game);
             Assert.DoesNotContain("achievement: Puzzle Master", game.Show());
+
+            // A new game can earn it again.
+            ToMainMenu(game);
+            ToStudy(game);
+            string L = P + "Puzzle_PatternButtons/";
+            game.Do("click " + STUDY + "PatternButtons", "click " + L + "Button3", "click " + L + "Button1", "click " + L + "Button4", "click " + L + "Button2", "click " + L + "Check");
+            AssertSolvedAndBack(game);
+            Assert.Contains("achievement: Puzzle Master", game.Show());
         }
     }
 
@@ -277,6 +291,7 @@ public class PuzzleTests
         using (csGame game = ToStudy())
         {
             string B = P + "Puzzle_Blocks/", Q = P + "Puzzle_Pieces/", C = P + "Puzzle_Chest/";
+            Vector3 v3Block3 = Pos(B + "Block3"), v3PieceB = Pos(Q + "PieceB");
             game.Do("click " + STUDY + "Blocks", "click " + B + "Block3", "click " + B + "Close", "wait 0.6");
             game.Do("click " + STUDY + "Pieces", "click " + Q + "PieceA", "drag " + Q + "PieceB " + Q + "AnswerLeft", "click " + Q + "Close", "wait 0.6");
             game.Do("click " + STUDY + "Chest", "wait 0.3");
@@ -300,6 +315,18 @@ public class PuzzleTests
             Assert.Equal(0, RotZ(Q + "PieceA"));
             game.Do("click " + Q + "Close", "wait 0.6", "click " + STUDY + "Chest");
             Assert.True(game.Shown(C + "Cup"));
+
+            // On a later start, a new game after a load opens them in their first state.
+            game.Start();
+            game.Do("click " + csGame.MAIN_MENU + "/Load", "wait 1.5", "click Canvas/Menus/Load/Slot1", "wait 2",
+                "click " + STUDY + "Blocks", "click " + B + "Close", "wait 0.6", "click " + STUDY + "Pieces", "click " + Q + "Close", "wait 0.6");
+            ToMainMenu(game);
+            ToStudy(game);
+            game.Do("click " + STUDY + "Blocks");
+            Assert.Equal(v3Block3, Pos(B + "Block3"));
+            game.Do("click " + B + "Close", "wait 0.6", "click " + STUDY + "Pieces");
+            Assert.Equal(v3PieceB, Pos(Q + "PieceB"));
+            Assert.Equal(90, RotZ(Q + "PieceA"));
         }
     }
 
@@ -344,8 +371,7 @@ public class PuzzleTests
             game.Do("click " + STUDY + "DiaryAnna", "click " + A + "Page1", "wait 1.5");
             game.NextLine();
             game.Do("wait 1", "click " + A + "Next", "click " + A + "Close", "wait 0.6");
-            Menu(game, "Config");
-            game.Do("click Canvas/Menus/Config/Exit", "wait 0.3", "click Canvas/YesNoDialog/Yes", "wait 1.5");
+            ToMainMenu(game);
             ToStudy(game);
             game.Do("click " + STUDY + "DiaryAnna");
             Assert.True(game.Shown(A + "Page1"));

@@ -110,7 +110,7 @@ public class SaveOptionsExtrasTests
             Assert.True(scene.mainGame.GetHasWorldPresence("Intro") && scene.mainGame.GetHasWorldPresence("Crossroad"));
             Assert.Contains("GotoMainMenuConfirm", scene.db.GetListObserver());
             Assert.Equal(3, scene.mainGame.getDiaryPage());
-            Assert.Contains("[playing music_calm, looping]", game.Line("Audio/MusicPlayer"));
+            Assert.Contains("[playing music_tense, looping]", game.Line("Audio/MusicPlayer"));
 
             // A later start on the same data folder finds the slot, and loads it in the game too.
             game.Start();
@@ -118,6 +118,25 @@ public class SaveOptionsExtrasTests
             Assert.NotNull(game.Line(LOAD + "/Slot1/Date"));
             game.Do("click " + LOAD + "/Slot1", "wait 2.5");
             Assert.Equal(csGame.TALK_TEXT + " \"The garden path is lit.\"", game.Line(csGame.TALK_TEXT));
+            Assert.Equal(new[] { "lamp" }, game.scene.inventory.GetSaveData()[0]);
+        }
+    }
+
+    [Fact]
+    public void Items_ALinesChangesHappenOnceWhenItIsReached_NotAgainWhenAMenuOrALoadShowsIt()
+    {
+        using (csGame game = new csGame())
+        {
+            game.NewGame();
+            game.NextLine();
+            game.Do("wait 2", "click " + csGame.TALK + "/Config", "wait 1.5", "click " + CONFIG + "/Back", "wait 2",
+                "click " + csGame.TALK + "/Save", "wait 1.5", "click " + LOAD + "/Slot1", "click " + LOAD + "/ToLoad", "wait 1.5", "click " + LOAD + "/Slot1", "wait 4");
+            Assert.Contains("\"I found a letter under the door.\"", game.Line(csGame.TALK_TEXT));
+            Assert.Equal(new[] { "letter" }, game.scene.inventory.GetSaveData()[0]);
+            for (int i = 0; i < 3; i++)
+            {
+                game.NextLine();
+            }
             Assert.Equal(new[] { "lamp" }, game.scene.inventory.GetSaveData()[0]);
         }
     }
@@ -208,6 +227,12 @@ public class SaveOptionsExtrasTests
                 "click " + CONFIG + "/Exit");
             Assert.Equal(YES_NO + "/Text \"返回主選單？\"", game.Line(YES_NO + "/Text"));
             Assert.Equal("font_CNT", FontOf(YES_NO + "/Text"));
+
+            // Back in English, a new game starts the step left in the other language at its first line.
+            game.Do("click " + YES_NO + "/Yes", "wait 1.5", "click " + csGame.MAIN_MENU + "/Config", "wait 1.5", "click " + CONFIG + "/English", "click " + CONFIG + "/Back", "wait 1.5",
+                "click " + csGame.MAIN_MENU + "/New", "wait 3");
+            Assert.Equal(csGame.TALK_TEXT + " \"Welcome to the old house on the hill.\"", game.Line(csGame.TALK_TEXT));
+            game.Do("click " + csGame.TALK + "/Config", "wait 1.5", "click " + CONFIG + "/CN_T", "click " + CONFIG + "/Back", "wait 1.5");
 
             game.Start();
             Assert.Contains("[title_CNT]", game.Line(csGame.MAIN_MENU + "/Title"));

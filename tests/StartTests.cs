@@ -71,18 +71,29 @@ public class StartTests
             game.NextLine();
             game.Do("wait 1.5");
             Assert.True(game.Shown("Canvas/World/HUD/ChoiceDialog"));
-            game.Do("click Canvas/World/HUD/ChoiceDialog/Choice1", "wait 1.5");
+            game.Do("click Canvas/World/HUD/ChoiceDialog/Choice1", "wait 1.2");
+            Assert.Contains("[bg_black]", game.Line("Canvas/World/WorldShaker/Backgrounds/StaticBG"));
+            // The auto-continue does not fire under a menu; it starts again on the way back.
+            game.Do("click " + csGame.TALK + "/Config", "wait 3");
+            Assert.True(game.Shown("Canvas/Menus/Config"));
+            game.Do("click Canvas/Menus/Config/Back", "wait 1.5");
             Assert.Contains("[bg_black]", game.Line("Canvas/World/WorldShaker/Backgrounds/StaticBG"));
 
             game.Do("wait 2.5");
             Assert.Contains("\"And so the night ends.\"", game.Line(csGame.TALK_TEXT));
             Assert.Contains("[bg_room]", game.Line("Canvas/World/WorldShaker/Backgrounds/StaticBG"));
+            game.Do("click " + csGame.TALK + "/Save", "wait 1.5", "click Canvas/Menus/Load/Slot1", "click Canvas/Menus/Load/Back", "wait 1.5");
 
             game.NextLine();
             game.Do("wait 1.5");
             Assert.True(game.Shown(csGame.MAIN_MENU));
             Assert.False(game.Shown("Canvas/World"));
             Assert.False(game.scene.mainGame.GetSaveAvailable());
+
+            // The save made with no music stops the music of the game it is loaded into.
+            game.Do("click " + csGame.MAIN_MENU + "/New", "wait 1.5", "click " + csGame.TALK + "/Load", "wait 1.5", "click Canvas/Menus/Load/Slot1", "wait 2.5");
+            Assert.Contains("\"And so the night ends.\"", game.Line(csGame.TALK_TEXT));
+            Assert.DoesNotContain("playing", game.Line("Audio/MusicPlayer") ?? "");
         }
     }
 

@@ -201,6 +201,10 @@ public class StoryFeatureTests
             Assert.Contains("[playing sfx_thunder]", game.Line("Audio/SFXPlayer"));
             game.Do("wait 2");
             Assert.Null(game.Line("Audio/SFXPlayer"));
+            // the next line keeps the music and plays no sound of its own
+            game.NextLine();
+            Assert.Contains("[playing music_tense, looping]", game.Line("Audio/MusicPlayer"));
+            Assert.Null(game.Line("Audio/SFXPlayer"));
 
             for (int i = 0; i < 3; i++)
             {
@@ -222,7 +226,7 @@ public class StoryFeatureTests
             csVideoOverlay overlay = game.scene.videoOverlay;
             CanvasGroup cg = overlay.GetComponent<CanvasGroup>();
             game.NewGame();
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < 4; i++)
             {
                 game.NextLine();
             }
@@ -236,12 +240,12 @@ public class StoryFeatureTests
             Assert.Equal(1f, cg.alpha);
 
             game.NextLine();
-            Assert.Contains("Let us put", Text(game));
+            game.Do("wait 1.5");
+            Assert.Contains("Two paths", Text(game));
             Assert.Null(game.Line(VIDEO));
             Assert.False(overlay.rawImage.enabled);
 
             // Left_Path plays a clip that does not loop (1.5 s) and goes on after 2 s
-            game.Do("wait 2", "click " + TALK, "wait 1.5");
             for (int i = 0; i < 2; i++)
             {
                 game.Do("click " + TALK + "/Skip");
@@ -266,8 +270,14 @@ public class StoryFeatureTests
             Assert.Contains("Two paths", Text(game));
             Assert.False(game.scene.videoOverlay.rawImage.enabled);
             Click(game, TALK + "/Log");
-            Assert.Contains("Take this key", game.Line(LOG_TEXT));
-            Assert.DoesNotContain("Let us put these away", game.Line(LOG_TEXT));
+            Assert.Contains("Let us put these away", game.Line(LOG_TEXT));
+            // the video line's item changes are made: the bag holds what reading gives
+            Assert.Equal(new[] { "lamp" }, game.scene.inventory.GetSaveData()[0]);
+
+            // the step left at its video line starts at its first line in a new game
+            game.Do("click Canvas/Menus/Log/Back", "wait 1.5", "click " + TALK + "/Config", "wait 1.5", "click Canvas/Menus/Config/Exit", "click Canvas/YesNoDialog/Yes", "wait 1.5");
+            Click(game, csGame.MAIN_MENU + "/New", 3);
+            Assert.Contains("Welcome to the old house", Text(game));
         }
     }
 
