@@ -224,6 +224,10 @@ public class csCommands
         Input.PressMouseButton(0);
         EngineHost.QueuePointer(() => EventSystem.current.PointerDown(v2From));
         Frame();
+        // the drag takes hold a few pixels from the press, as under a hand, then follows in steps
+        Vector2 v2Hold = v2From + (v2To - v2From) * ((EventSystem.current.pixelDragThreshold + 1) / Mathf.Max(1, (v2To - v2From).magnitude));
+        EngineHost.QueuePointer(() => EventSystem.current.PointerMove(v2Hold));
+        Frame();
         const int STEPS = 5;
         for (int i = 1; i <= STEPS; i++)
         {

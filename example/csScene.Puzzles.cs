@@ -60,7 +60,6 @@ public partial class csScene
         csPuzzleLock lockP = Panel<csPuzzleLock>(goPuzzles, strName, bSkip);
         lockP.tfDescription = Text("Description", lockP.gameObject, 0, 330, 1000, 80, strName + "_Desc");
         lockP.strNextStep = strNextStep;
-        lockP.strWrongAnswerMessage = "Puzzle_WrongAnswer";
         lockP.iDegreePassword = -1;
         return lockP;
     }
@@ -70,6 +69,7 @@ public partial class csScene
         // a sequence of four buttons, checked by its button, with a press limit
         csPuzzleLock lockButtons = Lock(goPuzzles, "Puzzle_PatternButtons", "Puzzle_Solved", true);
         lockButtons.m_arrPassword = new[] { 2, 0, 3, 1 };
+        lockButtons.strWrongAnswerMessage = "Puzzle_WrongAnswer";
         lockButtons.iMaxPressed = 6;
         lockButtons.strMaxPressed = "Puzzle_TooManyPresses";
         lockButtons.arrHints = new List<string> { "Puzzle_PatternButtons_Hint1", "Puzzle_PatternButtons_Hint2", "Puzzle_PatternButtons_Hint3" };
@@ -85,6 +85,7 @@ public partial class csScene
         csPuzzleLock lockKnob = Lock(goPuzzles, "Puzzle_Knob", "puzzle:Puzzle_Colors");
         lockKnob.goKnob = Img("Knob", lockKnob.gameObject, 0, 60, 240, 240, "lock_knob", false).gameObject;
         lockKnob.iDegreePassword = 270;
+        lockKnob.strWrongAnswerMessage = "Puzzle_WrongAnswer";
         lockKnob.iDegreeMargin = 5;
         lockKnob.arrHints = new List<string> { "Puzzle_Knob_Hint1" };
         Btn("TurnLeft", lockKnob.gameObject, -300, 60, 160, 80, "<", () => lockKnob.OnClickKnob(-30));

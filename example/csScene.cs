@@ -412,7 +412,6 @@ public partial class csScene
             float x = -500 + i * 180;
             inventory.arrGOInventoryPositions[i] = Node("SlotPos" + i, goBar, x, 0, 10, 10);
             Button btnSlot = Btn("Slot" + i, goBar, x, 0, 150, 150, null, () => inventory.OnShowItem(iSlot), null);
-            btnSlot.gameObject.AddComponent<CanvasGroup>();
             csDragHandler drag = btnSlot.gameObject.AddComponent<csDragHandler>();
             drag.cBeginEndDragHandler = inventory;
             drag.bResetAfterDrag = true;

@@ -102,5 +102,6 @@ public class csDragEnableMulti : MonoBehaviour, IDropHandler
                 break;
             }
         }
+        csInventory.OnEndDrag(eventData);
     }
 }

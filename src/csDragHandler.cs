@@ -231,8 +231,10 @@ public class csDragHandler : MonoBehaviour, IDragHandler, IEventSystemHandler, I
             if (Mathf.Abs(v2LastConvertedMSPos.x - v2Mouse.x) > v2DragLimit || Mathf.Abs(v2LastConvertedMSPos.y - v2Mouse.y) > v2DragLimit)
             {
                 print("csDragHandler::OnDrag *WARNING* drag jump detected v2MSConverted = " + v2Mouse + ", v2LastConvertedMSPos = " + v2LastConvertedMSPos);
+                v2LastConvertedMSPos = v2Mouse;
                 return;
             }
+            v2LastConvertedMSPos = v2Mouse;
             
 
             v2Mouse.x -= transform.position.x;

@@ -116,13 +116,13 @@ public class PuzzleTests
             string C = P + "Puzzle_Colors/";
             game.Do("click " + STUDY + "Colors", "click " + C + "Lamp1", "click " + C + "Lamp1", "click " + C + "Lamp1", "click " + C + "Lamp2", "click " + C + "Lamp3");
             Assert.Equal(Color.blue, csCommands.Find(C + "Lamp1").GetComponent<UnityEngine.UI.Button>().colors.normalColor);
+            Assert.False(game.Shown(BOTTOM));
             game.Do("click " + C + "Lamp3");
             AssertSolvedAndBack(game);
 
             string T = P + "Puzzle_Toggles/";
             game.Do("click " + STUDY + "Toggles", "click " + T + "Lever3", "click " + T + "Lever2");
             Assert.Contains("[not on]", game.Line(T + "Lever3"));
-            Assert.Contains("\"Nothing happens. That is not right.\"", game.Line(BOTTOM + "/Text"));
             game.Do("click " + T + "Lever3", "click " + T + "Lever1", "click " + T + "Lever4", "click " + T + "Lever2");
             AssertSolvedAndBack(game);
 
@@ -179,8 +179,9 @@ public class PuzzleTests
             string D = P + "Puzzle_Dial/";
             game.Do("click " + STUDY + "Dial");
             Assert.False(game.Shown(D + "DrawerOpen"));
-            // from the handle at the ring's right to above its centre: about a quarter turn
-            game.Do("drag " + D + "Ring/Handle " + At(D + "Ring", -30, 150));
+            // from the handle at the ring's right to high above its centre, in steps of 80 px and
+            // 300 px past where the drag began: a quarter turn
+            game.Do("drag " + D + "Ring/Handle " + At(D + "Ring", 0, 400));
             Assert.InRange(RotZ(D + "Ring"), 75, 105);
             Assert.True(game.Shown(D + "DrawerOpen"));
             game.Do("click " + D + "Close", "wait 0.6");

@@ -158,14 +158,8 @@ public class WorldTests
             Assert.True(Held(game, "lamp"));
             Assert.False(game.Shown(HALL + "/ChestOpen"));
 
-            game.Do("click " + BOTTOM, "wait 0.5", "click " + INV + "/Bag", "wait 0.5", "click " + BAR + "/Down");
-            game.Do("drag " + BAR + "/Slot5 " + HALL + "/Chest", "wait 0.5");
-            Assert.True(game.Shown(HALL + "/ChestOpen"));
-            Assert.False(Held(game, "key"));
-            Assert.False(game.Shown(BOTTOM));
-
             // the altar takes the coin and the gem, each showing its own object
-            game.Do("click " + INV + "/Bag", "wait 0.5", "drag " + BAR + "/Slot2 " + HALL + "/Altar", "wait 0.5");
+            game.Do("click " + BOTTOM, "wait 0.5", "click " + INV + "/Bag", "wait 0.5", "drag " + BAR + "/Slot2 " + HALL + "/Altar", "wait 0.5");
             Assert.True(game.Shown(HALL + "/Altar/CoinPlaced"));
             Assert.False(game.Shown(HALL + "/Altar/GemPlaced"));
             game.Do("click " + INV + "/Bag", "wait 0.5");
@@ -173,6 +167,19 @@ public class WorldTests
             game.Do("drag " + BAR + "/Slot3 " + HALL + "/Altar", "wait 0.5");
             Assert.True(game.Shown(HALL + "/Altar/GemPlaced"));
             Assert.False(Held(game, "coin") || Held(game, "gem"));
+
+            // the key, in the last slot shown, opens the chest; the study's coin fills that slot
+            // again, and the altar takes it from there too
+            game.Do("click " + INV + "/Bag", "wait 0.5", "drag " + BAR + "/Slot4 " + HALL + "/Chest", "wait 0.5");
+            Assert.True(game.Shown(HALL + "/ChestOpen"));
+            Assert.False(Held(game, "key"));
+            Assert.False(game.Shown(BOTTOM));
+            game.Do("click " + HALL + "/StudyDoor", "wait 1.5");
+            game.NextLine();
+            game.Do("wait 1", "click Canvas/World/WorldShaker/Backgrounds/World_Study/HallDoor", "wait 1.5", "click " + INV + "/Bag", "wait 0.5", "click " + BAR + "/Slot4", "wait 0.5");
+            Assert.Contains("\"An old silver coin.\"", game.Line(INV + "/Info/Text"));
+            game.Do("click " + BAR + "/Slot4", "wait 0.5", "drag " + BAR + "/Slot4 " + HALL + "/Altar", "wait 0.5");
+            Assert.False(game.Shown(BAR));
             for (int i = 0; i < 6; i++)
             {
                 Transform tSlot = csCommands.Find(BAR + "/Slot" + i).transform;
