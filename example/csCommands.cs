@@ -296,6 +296,10 @@ public class csCommands
             {
                 sbLine.Append(" [scrollbar " + ((Scrollbar)sel).size.ToString("0.00", CultureInfo.InvariantCulture) + "]");
             }
+            if (go == EventSystem.current.currentSelectedGameObject)
+            {
+                sbLine.Append(" [selected]");
+            }
             VideoPlayer vp = go.GetComponent<VideoPlayer>();
             if (vp != null && vp.clip != null && (vp.isPlaying || vp.isPaused))
             {

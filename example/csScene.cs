@@ -151,8 +151,9 @@ public partial class csScene
         yesNo.mainGame = mainGame;
         Img("Box", goYesNo, 0, 0, 700, 320, "dialog_box");
         yesNo.tfText = Text("Text", goYesNo, 0, 60, 640, 120);
-        yesNo.goBtnYes = Btn("Yes", goYesNo, -150, -80, 200, 70, "Yes", yesNo.OnBtnYes).gameObject;
-        yesNo.goBtnNo = Btn("No", goYesNo, 150, -80, 200, 70, "No", yesNo.OnBtnNo).gameObject;
+        // Yes and No close together: an arrow from one finds the other before a button behind.
+        yesNo.goBtnYes = Btn("Yes", goYesNo, -110, -100, 200, 70, "Yes", yesNo.OnBtnYes).gameObject;
+        yesNo.goBtnNo = Btn("No", goYesNo, 110, -100, 200, 70, "No", yesNo.OnBtnNo).gameObject;
         mainGame.goYesNoDialog = goYesNo;
         loadMenu.goYesNo = goYesNo;
 

@@ -24,6 +24,9 @@ public class csYesNoDialog : MenuBase
         if (bShow)
         {
             tfText.text = mainGame.getLoc(strKey);
+            // Yes takes the selection: Return, KeypadEnter or Space answer what is selected, once,
+            // as the event system presses it.
+            EventSystem.current.SetSelectedGameObject(goBtnYes);
         }
         mainGame.SetActiveAndFade(bShow, gameObject, null, 0);
     }
@@ -31,6 +34,8 @@ public class csYesNoDialog : MenuBase
     public void OnBtnYes()
     {
         mainGame.SetActiveAndFade(false, gameObject, null, 0);
+        // Nothing stays selected on the hidden dialog, so the screen behind takes the keys again.
+        EventSystem.current.SetSelectedGameObject(null);
         if (m_onAccept != null)
         {
             m_onAccept();
@@ -40,15 +45,11 @@ public class csYesNoDialog : MenuBase
     public void OnBtnNo()
     {
         mainGame.SetActiveAndFade(false, gameObject, null, 0);
+        EventSystem.current.SetSelectedGameObject(null);
         if (m_onCancel != null)
         {
             m_onCancel();
         }
-    }
-
-    public override void HandleAdvanceAction()
-    {
-        OnBtnYes();
     }
 
     public override void HandleBackAction()

@@ -45,19 +45,26 @@ namespace TMPro
         public TMP_FontAsset font;
         public TMP_TextInfo textInfo { get; } = new TMP_TextInfo();
 
-        /// <summary>Builds the mesh info from the text, in place, every vertex opaque.</summary>
+        /// <summary>Builds the mesh info from the text, in place, every vertex opaque. As TextMesh
+        /// Pro's, the arrays grow to a power of two past the count and never shrink: past a shorter
+        /// text the old entries stay.</summary>
         public void ForceMeshUpdate()
         {
             string str = m_strText;
             textInfo.characterCount = str.Length;
-            textInfo.characterInfo = new TMP_CharacterInfo[str.Length];
-            Color32[] arrColors = new Color32[str.Length * 4];
+            if (textInfo.characterInfo.Length <= str.Length)
+            {
+                int iSize = 8;
+                while (iSize <= str.Length) iSize *= 2;
+                textInfo.characterInfo = new TMP_CharacterInfo[iSize];
+                textInfo.meshInfo[0].colors32 = new Color32[iSize * 4];
+            }
+            Color32[] arrColors = textInfo.meshInfo[0].colors32;
             for (int i = 0; i < str.Length; i++)
             {
                 textInfo.characterInfo[i] = new TMP_CharacterInfo { isVisible = !char.IsWhiteSpace(str[i]), vertexIndex = i * 4 };
             }
-            for (int i = 0; i < arrColors.Length; i++) arrColors[i] = new Color32(255, 255, 255, 255);
-            textInfo.meshInfo[0].colors32 = arrColors;
+            for (int i = 0; i < str.Length * 4; i++) arrColors[i] = new Color32(255, 255, 255, 255);
             m_bMeshDirty = false;
         }
 

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.EventSystems: raycasts over the UI's rects and pointer events sent as
-// Unity's EventSystem sends them (click, drag and drop, enter and exit). Not Unity's code.
+// Unity's EventSystem sends them (click, drag and drop, enter and exit), and the keys as its input
+// module sends them to the selected object (move, submit). Not Unity's code.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.UI;
@@ -100,6 +101,46 @@ namespace UnityEngine.EventSystems
         }
 
         private PointerEventData Pointer => m_pointer ??= new PointerEventData(this);
+
+        // ---- the keys, as Unity's input module sends them to the selected object, before the
+        // scripts' Update: an arrow moves the selection to the nearest button or toggle that way,
+        // Return, KeypadEnter and Space press the selected button or flip the selected toggle.
+        // Sliders and scrollbars are left out of navigation (no script selects one), so Left and
+        // Right never change a value here. With nothing selected the keys do nothing, as in Unity.
+        private void Update()
+        {
+            Selectable sel = currentSelectedGameObject == null ? null : currentSelectedGameObject.GetComponent<Selectable>();
+            if (sel == null || !sel.IsActive()) return;
+            Vector2 v2Dir = Input.GetKeyDown(KeyCode.LeftArrow) ? new Vector2(-1, 0) : Input.GetKeyDown(KeyCode.RightArrow) ? new Vector2(1, 0)
+                : Input.GetKeyDown(KeyCode.UpArrow) ? new Vector2(0, 1) : Input.GetKeyDown(KeyCode.DownArrow) ? new Vector2(0, -1) : Vector2.zero;
+            if (v2Dir != Vector2.zero)
+            {
+                Selectable selNext = FindSelectable(sel, v2Dir);
+                if (selNext != null) SetSelectedGameObject(selNext.gameObject);
+            }
+            else if ((Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter) || Input.GetKeyDown(KeyCode.Space)) && sel is IPointerClickHandler h)
+            {
+                h.OnPointerClick(Pointer);
+            }
+        }
+
+        /// <summary>As Unity's Selectable finds one: from the edge that faces the direction, the
+        /// active, interactable button or toggle ahead with the best dot / distance squared.</summary>
+        private static Selectable FindSelectable(Selectable sel, Vector2 v2Dir)
+        {
+            Rect r = ((RectTransform)sel.transform).ScreenRect();
+            Vector2 v2From = r.center + new Vector2(v2Dir.x * r.width / 2, v2Dir.y * r.height / 2);
+            Selectable selBest = null;
+            float fBest = 0;
+            foreach (Selectable s in EngineHost.AllObjects().Where(go => go.activeInHierarchy).SelectMany(go => go.GetComponents<Selectable>()))
+            {
+                if (s == sel || !(s is Button || s is Toggle) || !s.enabled || !s.IsInteractable()) continue;
+                Vector2 v2 = ((RectTransform)s.transform).ScreenRect().center - v2From;
+                float fDot = v2.x * v2Dir.x + v2.y * v2Dir.y, fScore = fDot / (v2.x * v2.x + v2.y * v2.y);
+                if (fDot > 0 && fScore > fBest) { fBest = fScore; selBest = s; }
+            }
+            return selBest;
+        }
 
         // ---- the host's pointer, as Unity's input module handles a mouse
         public void PointerMove(Vector2 pos)

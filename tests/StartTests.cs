@@ -57,6 +57,14 @@ public class StartTests
             game.NewGame();
             for (int i = 0; i < 5; i++)
             {
+                if (i == 2)
+                {
+                    // Two advances on consecutive frames while the third line appears: no exception
+                    // from the reveal cut short, and the next line shows whole.
+                    game.Do("key Return", "key Return", "wait 3");
+                    Assert.Equal(csGame.TALK_TEXT + " \"Take this key, it opens the garden gate.\"", game.Line(csGame.TALK_TEXT));
+                    continue;
+                }
                 game.NextLine();
             }
             game.Do("wait 1.5");
@@ -104,6 +112,42 @@ public class StartTests
             Assert.True(game.Shown(csGame.MAIN_MENU));
 
             game.Do("click " + csGame.MAIN_MENU + "/Exit", "click " + YES_NO + "/Yes");
+            Assert.True(EngineHost.QuitRequested);
+        }
+    }
+
+    [Fact]
+    public void MenuKeys_ArrowsMoveTheSelection_ReturnPressesTheSelectedButton()
+    {
+        using (csGame game = new csGame())
+        {
+            game.Do("click Canvas/Menus/FirstDialog/English", "wait 1.5", "key DownArrow", "key DownArrow");
+            Assert.Contains("[selected]", game.Line(csGame.MAIN_MENU + "/Config"));
+            game.Do("key Return", "wait 1.5");
+            Assert.True(game.Shown("Canvas/Menus/Config"));
+
+            // Back in the main menu New is selected again, and Return starts a new game.
+            game.Do("key Escape", "wait 1.5", "key Return", "wait 1.5");
+            Assert.True(game.Shown(csGame.TALK));
+        }
+    }
+
+    [Fact]
+    public void YesNoKeys_ReturnOnExitOnlyAsks_NoByArrowCloses_YesQuits()
+    {
+        using (csGame game = new csGame())
+        {
+            game.Do("click Canvas/Menus/FirstDialog/English", "wait 1.5", "key DownArrow", "key DownArrow", "key DownArrow", "key DownArrow", "key Return");
+            Assert.True(game.Shown(YES_NO));
+            Assert.False(EngineHost.QuitRequested);
+
+            game.Do("key RightArrow", "key Return");
+            Assert.False(game.Shown(YES_NO));
+            Assert.False(EngineHost.QuitRequested);
+            game.Do("key RightArrow");
+            Assert.Contains("[selected]", game.Line(csGame.MAIN_MENU + "/New"));
+
+            game.Do("key Escape", "key Return");
             Assert.True(EngineHost.QuitRequested);
         }
     }
