@@ -35,6 +35,15 @@ public class StoryFeatureTests
         Assert.True(game.Shown(CHOICE));
     }
 
+    /// <summary>A new game's second line, then skip: the rest of Intro goes by, up to Crossroad.</summary>
+    private static void SkipFromTheSecondLine(csGame game)
+    {
+        game.NewGame();
+        game.NextLine();
+        game.Do("wait 2", "click " + TALK + "/Skip", "wait 1.5");
+        Assert.Contains("Two paths", Text(game));
+    }
+
     private static int Count(string strText, string strPart)
     {
         return Regex.Matches(strText, Regex.Escape(strPart)).Count;
@@ -262,12 +271,7 @@ public class StoryFeatureTests
         // in skip mode the line with the video goes on to the next step at once
         using (csGame game = new csGame())
         {
-            game.NewGame();
-            game.NextLine();
-            game.Do("wait 2");
-            game.Do("click " + TALK + "/Skip");
-            game.Do("wait 1.5");
-            Assert.Contains("Two paths", Text(game));
+            SkipFromTheSecondLine(game);
             Assert.False(game.scene.videoOverlay.rawImage.enabled);
             Click(game, TALK + "/Log");
             Assert.Contains("Let us put these away", game.Line(LOG_TEXT));
@@ -305,12 +309,7 @@ public class StoryFeatureTests
         using (csGame game = new csGame())
         {
             Transform tShaker = game.scene.mainGame.goWorldShaker.transform;
-            game.NewGame();
-            game.NextLine();
-            game.Do("wait 2");
-            game.Do("click " + TALK + "/Skip");
-            game.Do("wait 1.5");
-            Assert.Contains("Two paths", Text(game));
+            SkipFromTheSecondLine(game);
             Click(game, TALK + "/Log");
             Assert.Contains("Thunder rolls over the roof", game.Line(LOG_TEXT));
             Assert.Equal(Vector3.zero, tShaker.localPosition);
