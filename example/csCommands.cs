@@ -186,6 +186,11 @@ public class csCommands
     {
         GameObject goTop = EventSystem.current.Topmost(v2Point);
         GameObject go = Find(strPath);
+        if (go == null)
+        {
+            // a point x,y: whatever lies there takes the pointer
+            return null;
+        }
         for (Transform t = goTop == null ? null : goTop.transform; t != null; t = t.parent)
         {
             if (t.gameObject == go)

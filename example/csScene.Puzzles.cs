@@ -27,7 +27,7 @@ public partial class csScene
         Btn("StudyDoor", goHall, 300, 250, 160, 200, null, () => mainGame.OnDirectStepLoad("\"Puzzle_Study_Enter\",\"Puzzle_Study\",\"Puzzle_Study_Enter\""), "hall_study_door");
         string[] arrRow1 = { "PatternButtons", "Knob", "Colors", "Toggles", "Images", "Wheels" };
         string[] arrRow2 = { "Pieces", "Dial", "Swap", "UpsDowns", "Chest", "Blocks" };
-        string[] arrRow3 = { "DiaryAnna", "DiaryBen" };
+        string[] arrRow3 = { "DiaryAnna", "DiaryBen", "Bells" };
         string[][] arrRows = { arrRow1, arrRow2, arrRow3 };
         for (int iRow = 0; iRow < arrRows.Length; iRow++)
         {
@@ -81,16 +81,29 @@ public partial class csScene
         }
         Btn("Check", lockButtons.gameObject, 0, -200, 240, 80, "Check", lockButtons.CheckPasswordBtn);
 
-        // a knob turned to an angle, then checked; right, it opens the colour lock
+        // a knob, first turned to the left, turned to an angle just short of a full turn, then
+        // checked; right, it opens the colour lock
         csPuzzleLock lockKnob = Lock(goPuzzles, "Puzzle_Knob", "puzzle:Puzzle_Colors");
         lockKnob.goKnob = Img("Knob", lockKnob.gameObject, 0, 60, 240, 240, "lock_knob", false).gameObject;
-        lockKnob.iDegreePassword = 270;
+        lockKnob.goKnob.transform.rotation = Quaternion.Euler(0, 0, 90);
+        lockKnob.iDegreePassword = 358;
         lockKnob.strWrongAnswerMessage = "Puzzle_WrongAnswer";
         lockKnob.iDegreeMargin = 5;
         lockKnob.arrHints = new List<string> { "Puzzle_Knob_Hint1" };
         Btn("TurnLeft", lockKnob.gameObject, -300, 60, 160, 80, "<", () => lockKnob.OnClickKnob(-30));
         Btn("TurnRight", lockKnob.gameObject, 300, 60, 160, 80, ">", () => lockKnob.OnClickKnob(30));
         Btn("Check", lockKnob.gameObject, 0, -200, 240, 80, "Check", lockKnob.CheckPasswordBtn);
+
+        // three bells rung in order, each ring checked, with no press limit
+        csPuzzleLock lockBells = Lock(goPuzzles, "Puzzle_Bells", "Puzzle_Solved");
+        lockBells.m_arrPassword = new[] { 1, 2, 0 };
+        lockBells.bAutoCheckPassword = true;
+        lockBells.strWrongAnswerMessage = "Puzzle_WrongAnswer";
+        for (int i = 0; i < 3; i++)
+        {
+            int iD = i;
+            Btn("Bell" + (i + 1), lockBells.gameObject, -300 + i * 300, 80, 200, 200, null, () => lockBells.OnBTN(iD), "lock_bell");
+        }
 
         // colour buttons cycled to a pattern
         csPuzzleLock lockColors = Lock(goPuzzles, "Puzzle_Colors", "Puzzle_Solved");
@@ -181,13 +194,15 @@ public partial class csScene
     private void BuildPieces(GameObject goPuzzles)
     {
         // two pieces dragged onto their outlines, either way round, the left one turned by clicks;
-        // a piece dropped over another sends that one back; both held within the table's edges
+        // a piece dropped over another sends that one back; both held within the table's edges;
+        // the left outline is drawn a little askew
         csPuzzlePieces pieces = Pieces(goPuzzles, "Puzzle_Pieces");
         pieces.strNextGameStep = "Puzzle_Solved";
         pieces.bUseSecondAnswer = true;
         pieces.bResetItemOnReplace = true;
         pieces.arrHints = new List<string> { "Puzzle_Pieces_Hint1", "Puzzle_Pieces_Hint2" };
         GameObject goLeft = Answer(pieces, "AnswerLeft", -250, 0);
+        goLeft.transform.rotation = Quaternion.Euler(0, 0, 355);
         GameObject goRight = Answer(pieces, "AnswerRight", 250, 0);
         csPuzzlePieces.cPuzzlePiece pieceA = Piece(pieces, "PieceA", -400, -220, goLeft);
         pieceA.goAnswer2 = goRight;
@@ -204,13 +219,32 @@ public partial class csScene
             drag.v2ConstraintsY = new Vector2(300, -300);
         }
 
-        // a dial turned round its centre by its handle; right, its drawer opens
+        // a dial turned round its centre by its handle; right, its drawer opens. The ring is clear
+        // in its middle, where a wheel and a hub over it, free to turn, show through and take a
+        // drag begun there; the parts keep their layers
         csPuzzlePieces dial = Pieces(goPuzzles, "Puzzle_Dial");
         GameObject goDialAnswer = Answer(dial, "DialMark", 0, 40);
         goDialAnswer.transform.rotation = Quaternion.Euler(0, 0, 90);
+        Piece(dial, "Wheel", 0, 40, null);
+        ((RectTransform)dial.arrPieces[0].goPiece.transform).sizeDelta = new Vector2(140, 140);
+        Piece(dial, "Hub", 0, 40, null);
+        ((RectTransform)dial.arrPieces[1].goPiece.transform).sizeDelta = new Vector2(80, 80);
         csPuzzlePieces.cPuzzlePiece ring = Piece(dial, "Ring", 0, 40, goDialAnswer);
         ((RectTransform)ring.goPiece.transform).sizeDelta = new Vector2(300, 300);
-        ring.goPiece.GetComponent<csDragHandler>().bRotateRoundCenter = true;
+        Texture2D texRing = new Texture2D(300, 300);
+        texRing.name = "piece_ring";
+        Color[] arrRing = new Color[300 * 300];
+        for (int i = 0; i < arrRing.Length; i++)
+        {
+            arrRing[i] = new Vector2(i % 300 - 150, i / 300 - 150).magnitude < 90 ? Color.clear : Color.white;
+        }
+        texRing.SetPixels(arrRing);
+        ring.goPiece.GetComponent<Image>().sprite = Sprite.Create(texRing, new Rect(0, 0, 300, 300), Vector2.zero, 100);
+        foreach (csPuzzlePieces.cPuzzlePiece part in dial.arrPieces)
+        {
+            part.goPiece.GetComponent<csDragHandler>().bRotateRoundCenter = true;
+            part.goPiece.GetComponent<csDragHandler>().bDragOnTop = false;
+        }
         Img("Handle", ring.goPiece, 150, 0, 60, 60, "dial_handle");
         dial.goActivateOnComplete = Img("DrawerOpen", dial.gameObject, 0, -250, 400, 100, "dial_drawer_open", false).gameObject;
 

@@ -53,11 +53,12 @@ public partial class csScene
         enableIfMap.strInventoryItem = "map";
         enableIfMap.goTarget = imMarks.gameObject;
 
-        // drop targets: the chest wants the key and opens over itself, the window takes the rope
-        // to a step, the altar takes the coin and the gem
+        // drop targets: the chest wants the key and opens over itself, gone once opened; the window
+        // takes the rope to a step, the altar takes the coin and the gem
         dragChest = Img("Chest", goHall, -250, -200, 220, 180, "hall_chest").gameObject.AddComponent<csDragEnable>();
         dragChest.csMainGame = mainGame;
         dragChest.strItemActivateLock = "key";
+        dragChest.bDisableEnablederOnDrop = true;
         dragChest.goLockedItem = Btn("ChestOpen", goHall, -250, -200, 220, 180, null, () => mainGame.ShowDialogBottom("World_Chest_Empty"), "hall_chest_open").gameObject;
 
         dragWindow = Img("Window", goHall, 250, -150, 220, 220, "hall_window").gameObject.AddComponent<csDragEnable>();

@@ -120,7 +120,8 @@ public class csDragEnable : MonoBehaviour, IDropHandler
         }
 
 
-        if (bDisableEnablederOnDrop)
+        // Hidden once used, as by CheckedLockedItem; a wrong item leaves it in place.
+        if (bDisableEnablederOnDrop && strItemActivateLock == strDraggingItem)
         {
             gameObject.SetActive(false);
         }

@@ -138,32 +138,35 @@ public class csDragHandler : MonoBehaviour, IDragHandler, IEventSystemHandler, I
             }
             else
             {
-                // Clicked on a transparent pixel: the drag is handed to the lower rotatable piece
-                // under the pointer whose opaque pixel was hit. Result 0 is skipped as the hit on
-                // this piece; the last match wins.
+                // Clicked on a transparent pixel: the drag is handed to the topmost lower rotatable
+                // piece under the pointer whose opaque pixel was hit. This piece is skipped by
+                // itself, as with a CanvasGroup it is already out of the raycast.
                 List<RaycastResult> results = new List<RaycastResult>();
                 EventSystem.current.RaycastAll(eventData, results);
 
                 csDragHandler myDragHandler = null;
-                if (results.Count > 1)
+                if (results.Count > 0)
                 {
 
-                    for (int i = 1; i < results.Count; ++i)
+                    for (int i = 0; i < results.Count; ++i)
                     {
                         myDragHandler = results[i].gameObject.GetComponent<csDragHandler>();
                         print("csDragHandler::OnDragBegin checking raycastResults[" + i + "].gameObject = " + results[i].gameObject);
 
-                        if (myDragHandler != null && myDragHandler.CanDrag(eventData))
+                        if (myDragHandler != null && myDragHandler != this && myDragHandler.CanDrag(eventData))
                         {
                             goForwardingTarget = results[i].gameObject;
                             goForwardingTarget.GetComponent<IBeginDragHandler>().OnBeginDrag(eventData);
+                            break;
                         }
                     }
                 }
 
                 print("csDragHandler::OnDragBegin DETEXTED EMPTY .. attempting to pass through next = " + goForwardingTarget + ", raycastResults.count = " + results.Count);
 
-                // Constraints and last mouse position are not set up for a forwarded drag.
+                // Constraints and last mouse position are not set up for a forwarded drag; with no
+                // piece beneath, the drag turns nothing.
+                bDragging = goForwardingTarget != null;
                 return;
             }
         }
@@ -215,7 +218,7 @@ public class csDragHandler : MonoBehaviour, IDragHandler, IEventSystemHandler, I
 
     public void OnDrag(PointerEventData eventData)
     { 
-        if (!bEnableDrag)
+        if (!bEnableDrag || !bDragging)
         {
             return;
         }
@@ -460,8 +463,14 @@ public class csDragHandler : MonoBehaviour, IDragHandler, IEventSystemHandler, I
         if (bEnableDrag)
         {
             print("csDragHandler::OnEndDrag bResetAfterDrag = " + bResetAfterDrag + ", goForwardingTarget = " + goForwardingTarget);
-            // A forwarded drag is ended on the target and cleared; this piece's own state and end
-            // handler are skipped.
+            bDragging = false;
+            if (canvasGroup)
+            {
+                canvasGroup.blocksRaycasts = true;
+                canvasGroup.alpha = 1.0f;
+            }
+            // A forwarded drag is ended on the target and cleared; this piece's end handler is
+            // skipped.
             if (goForwardingTarget)
             {
                 goForwardingTarget.GetComponent<IEndDragHandler>().OnEndDrag(eventData);
@@ -469,12 +478,6 @@ public class csDragHandler : MonoBehaviour, IDragHandler, IEventSystemHandler, I
                 return;
             }
 
-            bDragging = false;
-            if (canvasGroup)
-            {
-                canvasGroup.blocksRaycasts = true;
-                canvasGroup.alpha = 1.0f;
-            }
             if (eventData != null && eventData.hovered != null)
             {
                 for (int i = 0; i < eventData.hovered.Count; ++i)

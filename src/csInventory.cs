@@ -119,11 +119,11 @@ public class csInventory : MonoBehaviour, IEndDragHandler, IBeginDragHandler
                 string[] arrStrItems = arrData[0];
                 for (int i = 0; i < arrStrItems.Length; i++)
                 { 
-                    if (arrStrItems[i] != null)
+                    if (GetAnyItem(arrStrItems[i]) != null)
                     {
                         print("... try adding arrStrItems[" + i + "] = " + arrStrItems[i]);
-                        // A name with no definition adds null, so later lookups must allow null
-                        // entries.
+                        // A name with no definition (or none) is left out, so the lists hold no
+                        // null entries.
                         arrCollectedItems.Add(GetAnyItem(arrStrItems[i]));
                     }
                 }
@@ -140,7 +140,8 @@ public class csInventory : MonoBehaviour, IEndDragHandler, IBeginDragHandler
                 for (int i = 0; i < arrStrDeleted.Length; i++)
                 {
                     print("... try adding arrStrDeleted[" + i + "] = " + arrStrDeleted[i]);
-                    arrDeletedItems.Add(GetAnyItem(arrStrDeleted[i]));
+                    if (GetAnyItem(arrStrDeleted[i]) != null)
+                        arrDeletedItems.Add(GetAnyItem(arrStrDeleted[i]));
                 }
             }
         }

@@ -156,8 +156,10 @@ public class csPuzzleLock : csPuzzleBase
 
     public void CheckPassword()
     {
-        // Count must match exactly; a shorter correct prefix does not pass.
+        // Count must match exactly; a shorter correct prefix does not pass, and with auto-check
+        // it waits for the next press.
         bool bMatch = (m_arrPassword.Length == m_arrButtonPressed.Count);
+        bool bWaitForMore = bAutoCheckPassword && m_arrButtonPressed.Count < m_arrPassword.Length;
         for (int iP = 0; iP < m_arrPassword.Length && iP < m_arrButtonPressed.Count; iP++)
         {
             if (m_arrPassword[iP] != m_arrButtonPressed[iP])
@@ -165,17 +167,18 @@ public class csPuzzleLock : csPuzzleBase
                 print("csPuzzleLock::CheckPassword fail on iP = " + iP + " pass = " + m_arrPassword[iP] +
                     ", state = " + m_arrButtonPressed[iP]);
                 bMatch = false;
+                bWaitForMore = false;
                 break;
             }
         }
 
         if (iDegreePassword > -1 && goKnob != null)
         {
-            // Euler z is between 0 and 360, so a password of 350 with margin 15 accepts 335 to
-            // 365; a knob at 5 gives a difference of 345 and fails.
-            int iCurrent = (int)goKnob.transform.rotation.eulerAngles.z;
+            // Euler z is between 0 and 360, rounded to whole degrees; the difference is taken
+            // either way round, so a password of 350 with margin 15 accepts a knob at 5 too.
+            int iCurrent = (int)(goKnob.transform.rotation.eulerAngles.z + 0.5f);
             bMatch = (bMatch && 
-                (Mathf.Abs(iCurrent - iDegreePassword) <= iDegreeMargin));
+                (Mathf.Abs(iCurrent - iDegreePassword) <= iDegreeMargin || 360 - Mathf.Abs(iCurrent - iDegreePassword) <= iDegreeMargin));
             print("csPuzzleLock::CheckPassword checking angle m_iDegreePassword = " + iDegreePassword + ", current = " + iCurrent + ", bMatch = " + bMatch);
         }
 
@@ -189,15 +192,19 @@ public class csPuzzleLock : csPuzzleBase
         {
             // After iMaxPressed wrong presses the limit message is shown and input restarts; with
             // auto-check each press is checked, so a correct but shorter prefix still counts
-            // toward the limit.
+            // toward the limit. Without a limit a wrong entry restarts input at once.
             if (m_arrButtonPressed.Count >= iMaxPressed && iMaxPressed > 0)
             {
                 mainGame.ShowDialogBottom(strMaxPressed);
                 Reset();
             }
-            else if (!string.IsNullOrEmpty(strWrongAnswerMessage))
+            else if (!bWaitForMore && !string.IsNullOrEmpty(strWrongAnswerMessage))
             {
                 mainGame.ShowDialogBottom(strWrongAnswerMessage);
+            }
+            if (!bWaitForMore && iMaxPressed <= 0)
+            {
+                Reset();
             }
         }
 

@@ -389,9 +389,10 @@ public class csPuzzlePieces : csPuzzleBase, IEndDragHandler, IDropHandler
 					int iIR = (int)vAnswerR.z;
 
 					bool bRotation = Mathf.Abs(vIR.z - iIR) <= arrPieces[i].iRotationMargin;
-					// Also tests the piece angle minus 360, so 355 matches an answer of -5 when
-					// the margin is 15.
-					bRotation = bRotation || (Mathf.Abs((vIR.z - 360.0f) - iIR) <= arrPieces[i].iRotationMargin);
+					// Also tests the piece angle minus and plus 360, so with a margin of 15, 355
+					// matches an answer of -5 and 2 an answer of 355.
+					bRotation = bRotation || (Mathf.Abs((vIR.z - 360.0f) - iIR) <= arrPieces[i].iRotationMargin) ||
+						(Mathf.Abs((vIR.z + 360.0f) - iIR) <= arrPieces[i].iRotationMargin);
 
 					if (arrPieces[i].bAllowRotationFlip)
 					{

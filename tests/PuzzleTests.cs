@@ -105,6 +105,17 @@ public class PuzzleTests
             AssertSolvedAndBack(game);
             Assert.Contains("achievement: Puzzle Master", game.Show());
 
+            // the bells, checked at each ring with no press limit: a right start says nothing, a
+            // wrong ring starts again
+            string B = P + "Puzzle_Bells/";
+            game.Do("click " + STUDY + "Bells", "click " + B + "Bell2", "wait 0.4");
+            Assert.False(game.Shown(BOTTOM));
+            game.Do("click " + B + "Bell1", "wait 0.4");
+            Assert.Contains("\"Nothing happens. That is not right.\"", game.Line(BOTTOM + "/Text"));
+            game.Do("click " + BOTTOM, "wait 0.4", "click " + B + "Bell2", "click " + B + "Bell3", "click " + B + "Bell1");
+            AssertSolvedAndBack(game);
+
+            // the knob, at 90 degrees, is right two degrees past a full turn from its password of 358
             string K = P + "Puzzle_Knob/";
             game.Do("click " + STUDY + "Knob", "click " + K + "TurnRight", "click " + K + "TurnRight", "click " + K + "Check");
             Assert.True(game.Shown(K + "Check"));
@@ -190,6 +201,19 @@ public class PuzzleTests
             game.Do("drag " + D + "Ring/Handle " + At(D + "Ring", 0, 400));
             Assert.InRange(RotZ(D + "Ring"), 75, 105);
             Assert.True(game.Shown(D + "DrawerOpen"));
+            // a drag begun in the ring's clear middle turns nothing where nothing lies beneath, and
+            // the hub alone where it lies over the wheel; each part is whole again after
+            float fRing = RotZ(D + "Ring");
+            game.Do("drag " + At(D + "Ring", 80, 0) + " " + At(D + "Ring", 0, -80));
+            Assert.Equal(fRing, RotZ(D + "Ring"));
+            game.Do("drag " + At(D + "Ring", 30, 0) + " " + At(D + "Ring", 0, 60));
+            Assert.Equal(fRing, RotZ(D + "Ring"));
+            Assert.InRange(RotZ(D + "Hub"), 30, 120);
+            Assert.Equal(0, RotZ(D + "Wheel"));
+            foreach (string strPart in new[] { "Ring", "Hub", "Wheel" })
+            {
+                Assert.Equal(1f, csCommands.Find(D + strPart).GetComponent<CanvasGroup>().alpha);
+            }
             game.Do("click " + D + "Close", "wait 0.6");
 
             string W = P + "Puzzle_Swap/";

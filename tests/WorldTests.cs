@@ -1,3 +1,5 @@
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using UnityEngine;
 using Xunit;
 
@@ -140,7 +142,21 @@ public class WorldTests
             GameObject goCupboard = csCommands.Find(HALL + "/Cupboard");
             SaveAndLeave(game);
             Assert.True(goCupboard.activeSelf);
+            // the save names its first item, the lamp, as one that the game does not have
+            string strSave = Path.Combine(game.strData, "save_0-0.wsSave");
+            csSaveData save;
+            using (FileStream fs = File.OpenRead(strSave))
+            {
+                save = (csSaveData)new BinaryFormatter().Deserialize(fs);
+            }
+            save.arrItemNames[0][0] = "candle";
+            using (FileStream fs = File.Create(strSave))
+            {
+                new BinaryFormatter().Serialize(fs, save);
+            }
             Load(game);
+            Assert.False(Held(game, "lamp"));
+            Assert.True(Held(game, "rope"));
             Assert.False(game.Shown(HALL + "/Cupboard"));
             Assert.True(game.Shown(HALL + "/CupboardOpen"));
         }
@@ -157,6 +173,7 @@ public class WorldTests
             Assert.Contains("\"That does not fit here.\"", game.Line(BOTTOM + "/Text"));
             Assert.True(Held(game, "lamp"));
             Assert.False(game.Shown(HALL + "/ChestOpen"));
+            Assert.True(game.Shown(HALL + "/Chest"));
 
             // the altar takes the coin and the gem, each showing its own object
             game.Do("click " + BOTTOM, "wait 0.5", "click " + INV + "/Bag", "wait 0.5", "drag " + BAR + "/Slot2 " + HALL + "/Altar", "wait 0.5");
