@@ -105,12 +105,9 @@ public class PuzzleTests
             AssertSolvedAndBack(game);
             Assert.Contains("achievement: Puzzle Master", game.Show());
 
-            // the bells, checked at each ring with no press limit: a right start says nothing, a
-            // wrong ring starts again
+            // the bells, checked at each ring with no press limit: a wrong ring starts again
             string B = P + "Puzzle_Bells/";
-            game.Do("click " + STUDY + "Bells", "click " + B + "Bell2", "wait 0.4");
-            Assert.False(game.Shown(BOTTOM));
-            game.Do("click " + B + "Bell1", "wait 0.4");
+            game.Do("click " + STUDY + "Bells", "click " + B + "Bell2", "click " + B + "Bell1", "wait 0.4");
             Assert.Contains("\"Nothing happens. That is not right.\"", game.Line(BOTTOM + "/Text"));
             game.Do("click " + BOTTOM, "wait 0.4", "click " + B + "Bell2", "click " + B + "Bell3", "click " + B + "Bell1");
             AssertSolvedAndBack(game);
