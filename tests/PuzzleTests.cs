@@ -112,7 +112,7 @@ public class PuzzleTests
             game.Do("click " + BOTTOM, "wait 0.4", "click " + B + "Bell2", "click " + B + "Bell3", "click " + B + "Bell1");
             AssertSolvedAndBack(game);
 
-            // the knob, at 90 degrees, is right two degrees past a full turn from its password of 358
+            // the knob starts at 90 degrees; at 0 it is two degrees from its password of 358
             string K = P + "Puzzle_Knob/";
             game.Do("click " + STUDY + "Knob", "click " + K + "TurnRight", "click " + K + "TurnRight", "click " + K + "Check");
             Assert.True(game.Shown(K + "Check"));
