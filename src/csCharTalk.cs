@@ -128,6 +128,7 @@ public class csCharTalk : MonoBehaviour
 
     private bool bAutoPlayEnabled = false;
     private IEnumerator coAutoPlay = null;
+    private IEnumerator coAnimText = null;
 
     private bool bSkipToEnabled = false;
     private Color ColorTint;
@@ -150,10 +151,14 @@ public class csCharTalk : MonoBehaviour
         bAutoPlayEnabled = bEnabled;
 
         // Starts the timer straight away only when the current line is already fully shown;
-        // otherwise the reveal starts it when it finishes.
+        // otherwise the reveal starts it when it finishes. Turning it off stops a pending timer.
         if (!bAnimatingText && bAutoPlayEnabled)
         {
             SetupAutoPlayNext(true);
+        }
+        else if (!bAutoPlayEnabled)
+        {
+            SetupAutoPlayNext(false);
         }
 
         goAutoPlayHL.SetActive(bAutoPlayEnabled);
@@ -253,6 +258,9 @@ public class csCharTalk : MonoBehaviour
         tfCharTalk.text = strText;
         m_strLastText = strText;
         SetupAutoPlayNext(false);
+        // Stops the previous line's reveal, so only one reveal moves the shared indices.
+        if (coAnimText != null) StopCoroutine(coAnimText);
+        bAnimatingText = false;
 
         // Blank or whitespace-only lines are shown but not logged, animated or advanced
         // automatically.
@@ -274,7 +282,8 @@ public class csCharTalk : MonoBehaviour
                 {
                     bAnimatingText = true;
 
-                    StartCoroutine(AnimateVertexColors());
+                    coAnimText = AnimateVertexColors();
+                    StartCoroutine(coAnimText);
                 }
                 else
                 {

@@ -46,6 +46,11 @@ public class StartTests
             game.Do("wait 0.6");
             Assert.Equal(csGame.TALK + "/TalkSmall/Name \"Ben\"", game.Line(csGame.TALK + "/TalkSmall/Name"));
             Assert.Contains("[char_ben]", game.Line("Canvas/World/WorldShaker/Characters/CharBG2Container/CharBG2"));
+
+            // A click in the last moments of a line's reveal goes on, and the next line appears from its start.
+            game.Do("wait 3", "click " + csGame.TALK, "wait 2.3", "click " + csGame.TALK, "wait 0.3");
+            Assert.StartsWith(csGame.TALK_TEXT + " \"Take this", game.Line(csGame.TALK_TEXT));
+            Assert.DoesNotContain("gate.", game.Line(csGame.TALK_TEXT));
         }
     }
 

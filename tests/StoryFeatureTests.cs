@@ -73,6 +73,11 @@ public class StoryFeatureTests
             strLine = Text(game);
             game.Do("wait 8");
             Assert.Equal(strLine, Text(game));
+
+            // A click beside the text box turns auto-play off while it waits, and the line stays.
+            game.Do("click " + TALK + "/Auto", "wait 1", "click Canvas/World/WorldShaker/Backgrounds/StaticBG", "wait 4");
+            Assert.False(game.Shown(TALK + "/AutoHL"));
+            Assert.Equal(strLine, Text(game));
         }
     }
 
