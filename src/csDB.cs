@@ -276,7 +276,7 @@ public class csDB : MonoBehaviour {
                 gameStep.strRaw = gameStep.strRaw + "\n";
 
                 iIdxStart = gameStep.strRaw.IndexOf(NAME) + NAME.Length;
-                if (iIdxStart == -1) {
+                if (iIdxStart - NAME.Length == -1) {
                     throw new Exception("csDB::Parsing ERROR NO NAME! iChapter/iStep = " + iChapter + "/" + iStep + ", gameStep.strRaw = " + gameStep.strRaw);
                 }
                 iIdxEnd = gameStep.strRaw.IndexOf('\n', iIdxStart);
@@ -302,8 +302,10 @@ public class csDB : MonoBehaviour {
                     if (gameStep.goBG == null) {
                         Debug.print("csDB::Parsing name/iChapter/iStep = [" + gameStep.strName + "]/" + iChapter + "/" + iStep + ", iStart /iEnd = " + iIdxStart + ", gameStep.iBG = " + gameStep.iBG);
                     }
-                    // Backgrounds start hidden and are turned on later when the step plays.
-                    gameStep.goBG.SetActive(false);
+                    else {
+                        // Backgrounds start hidden and are turned on later when the step plays.
+                        gameStep.goBG.SetActive(false);
+                    }
                 }
                 else {
                     gameStep.goBG = goBG_static;
@@ -340,7 +342,7 @@ public class csDB : MonoBehaviour {
                     iIdxEnd = gameStep.strRaw.Length;
                 }
                 if (iIdxStart - AUTO_CONTINUE_TIME.Length > -1) {
-                    gameStep.fAutoContinueTime = float.Parse(gameStep.strRaw.Substring(iIdxStart, iIdxEnd - iIdxStart));
+                    gameStep.fAutoContinueTime = float.Parse(gameStep.strRaw.Substring(iIdxStart, iIdxEnd - iIdxStart), System.Globalization.CultureInfo.InvariantCulture);
                 }
 
                 int iSubstepIdx = gameStep.strRaw.IndexOf(SUBSTEP);
@@ -485,19 +487,19 @@ public class csDB : MonoBehaviour {
                     if (iIdxStart - BG_CHAR_SCALE_1.Length > -1) {
                         iIdxEnd = gameSubStep.strRaw.IndexOf('\n', iIdxStart);
                         // Scales stay at their default 1 when absent.
-                        gameSubStep.fCharScale1 = float.Parse(gameSubStep.strRaw.Substring(iIdxStart, iIdxEnd - iIdxStart));
+                        gameSubStep.fCharScale1 = float.Parse(gameSubStep.strRaw.Substring(iIdxStart, iIdxEnd - iIdxStart), System.Globalization.CultureInfo.InvariantCulture);
                     }
 
                     iIdxStart = gameSubStep.strRaw.IndexOf(BG_CHAR_SCALE_2) + BG_CHAR_SCALE_2.Length;
                     if (iIdxStart - BG_CHAR_SCALE_2.Length > -1) {
                         iIdxEnd = gameSubStep.strRaw.IndexOf('\n', iIdxStart);
-                        gameSubStep.fCharScale2 = float.Parse(gameSubStep.strRaw.Substring(iIdxStart, iIdxEnd - iIdxStart));
+                        gameSubStep.fCharScale2 = float.Parse(gameSubStep.strRaw.Substring(iIdxStart, iIdxEnd - iIdxStart), System.Globalization.CultureInfo.InvariantCulture);
                     }
 
                     iIdxStart = gameSubStep.strRaw.IndexOf(BG_CHAR_SCALE_3) + BG_CHAR_SCALE_3.Length;
                     if (iIdxStart - BG_CHAR_SCALE_3.Length > -1) {
                         iIdxEnd = gameSubStep.strRaw.IndexOf('\n', iIdxStart);
-                        gameSubStep.fCharScale3 = float.Parse(gameSubStep.strRaw.Substring(iIdxStart, iIdxEnd - iIdxStart));
+                        gameSubStep.fCharScale3 = float.Parse(gameSubStep.strRaw.Substring(iIdxStart, iIdxEnd - iIdxStart), System.Globalization.CultureInfo.InvariantCulture);
                     }
 
                     // Game data changes
@@ -552,7 +554,7 @@ public class csDB : MonoBehaviour {
                     iIdxStart = gameSubStep.strRaw.IndexOf(SHAKE) + SHAKE.Length;
                     iIdxEnd = gameSubStep.strRaw.IndexOf('\n', iIdxStart);
                     if (iIdxStart - SHAKE.Length > -1) {
-                        gameSubStep.fShake = float.Parse(gameSubStep.strRaw.Substring(iIdxStart, iIdxEnd - iIdxStart));
+                        gameSubStep.fShake = float.Parse(gameSubStep.strRaw.Substring(iIdxStart, iIdxEnd - iIdxStart), System.Globalization.CultureInfo.InvariantCulture);
                     }
 
 

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -15,10 +16,12 @@ public class DBTests : IDisposable
 Name = First
 BG to load = 0
 Music = 2
+AutoContinueTime = 1.5
 NextStep = ""Seen"",""Yes"",""No""
 ~SUBSTEP~
 CharName = Anna
 FG char img = 1
+BG scale1 = 0.8
 Music = 3
 Text = Hello {0}.
 ~SUBSTEP~
@@ -67,7 +70,10 @@ CNT = 再見
         m_db.arrMainStaticBGInfos = new[] { new csDB.StaticBackgrounInfo() };
         m_db.arrMainWorldBGs = new[] { null, new GameObject("WorldBG") };
         m_db.arrFGChars = new[] { new Sprite(), new Sprite() };
-        m_db.Init();
+        // The script's dotted decimals read the same on a system that writes a decimal comma.
+        CultureInfo ciBefore = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try { m_db.Init(); } finally { CultureInfo.CurrentCulture = ciBefore; }
         m_db.SetLocale(csDB.LOC_EN);
     }
 
@@ -87,6 +93,7 @@ CNT = 再見
         Assert.Equal(2, step.iMusidIDX);
         Assert.Same(m_db.goBG_static, step.goBG);
         Assert.Equal(2, step.arrSubSteps.Count);
+        Assert.Equal((1.5f, 0.8f), (step.fAutoContinueTime, step.arrSubSteps[0].fCharScale1));
         Assert.Equal(3, step.arrSubSteps[0].iMusidIDX);
         Assert.Equal("Hello EN.\n", step.arrSubSteps[0].strText);
         Assert.Same(m_db.arrFGChars[1], step.arrSubSteps[0].spCharFG);
