@@ -129,6 +129,10 @@ public class csLoadMenu : MenuBase
                 tex.Apply();
                 Sprite sprite = Sprite.Create(tex, rectSmall, v2ZeroZero, 1);                
 
+                if (arrSlotDisplays[iS].im.sprite) { 
+                    Destroy(arrSlotDisplays[iS].im.sprite.texture);
+                    Destroy(arrSlotDisplays[iS].im.sprite);
+                }
                 arrSlotDisplays[iS].im.sprite = sprite;
                 arrSlotDisplays[iS].tfDescription.text = mapSaves[iPageIdx, iS].strDate;
             }

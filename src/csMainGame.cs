@@ -572,9 +572,11 @@ public class csMainGame : MonoBehaviour
 		// ReadPixels must run after the frame has rendered, or it reads an incomplete back buffer.
 		yield return new WaitForEndOfFrame();
 
+		Destroy(texFullScreen);
 		texFullScreen = new UnityEngine.Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false );
 		rectFullScreen = new Rect( 0, 0, Screen.width, Screen.height );
 
+		Destroy(texSmall);
 		texSmall = new UnityEngine.Texture2D(SAVELOAD_WIDTH, SAVELOAD_HEIGHT, TextureFormat.RGB24, false );
 		rectSmall = new Rect( 0, 0, SAVELOAD_WIDTH, SAVELOAD_HEIGHT );
 
@@ -598,6 +600,7 @@ public class csMainGame : MonoBehaviour
 		texSmall.Apply();
 	
 
+		Destroy(spScreenshot);
 		spScreenshot = Sprite.Create(texSmall, rectSmall, v2ZeroZero, 1 );
 	}
 

@@ -14,6 +14,7 @@ public class csShaderSingleDraw : MonoBehaviour
     private Material m_Material;
 
     RawImage m_myImage;
+    Texture m_texSource;
 
     //--------------------------------------------------------
     private void Update()
@@ -24,10 +25,13 @@ public class csShaderSingleDraw : MonoBehaviour
         print("csShaderSingleDraw::Update m_ImgTexture = " + m_myImage);
         if (m_myImage != null)
         {
-            // A new 512×512 texture is made every frame and then replaced by the shader result, so
-            // the shader always works on a fresh texture.
-            m_myImage.texture = new Texture2D(512, 512);
-            m_myImage.texture = BlurTexture(m_myImage.texture);
+            // The image's own texture (a new 512×512 one when it has none) is kept as the source,
+            // so every frame runs the shader on it once; the previous frame's result is destroyed.
+            if (m_texSource == null)
+                m_texSource = m_myImage.texture != null ? m_myImage.texture : new Texture2D(512, 512);
+            if (m_myImage.texture != m_texSource)
+                Destroy(m_myImage.texture);
+            m_myImage.texture = BlurTexture(m_texSource);
         }
     }
 

@@ -13,7 +13,12 @@ namespace UnityEngine
         private string m_strName;
         public virtual string name { get { return m_strName; } set { m_strName = value; } }
 
-        public static implicit operator bool(Object o) => !ReferenceEquals(o, null);
+        internal bool m_bDestroyed;
+
+        public static implicit operator bool(Object o) => !ReferenceEquals(o, null) && !o.m_bDestroyed;
+
+        /// <summary>Marks the object destroyed, so that it tests false; null is let be.</summary>
+        public static void Destroy(Object o) { if (!ReferenceEquals(o, null)) o.m_bDestroyed = true; }
 
         public static T FindObjectOfType<T>() where T : Object => EngineHost.FindObjectOfType<T>();
 

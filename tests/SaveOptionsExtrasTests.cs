@@ -57,6 +57,7 @@ public class SaveOptionsExtrasTests
             Image imThumb = csCommands.Find(LOAD + "/Slot3/Thumb").GetComponent<Image>();
             Assert.True(imThumb.enabled);
             Assert.Equal(spShot.texture.GetRawTextureData(), imThumb.sprite.texture.GetRawTextureData());
+            Sprite spThumb = imThumb.sprite;
 
             game.Do("click " + LOAD + "/Page1");
             Assert.Null(game.Line(LOAD + "/Slot3/Date"));
@@ -68,6 +69,8 @@ public class SaveOptionsExtrasTests
             game.Do("wait 1.5", "click " + csGame.TALK + "/Config", "wait 1.5", "click " + CONFIG + "/Save", "wait 1.5",
                 "click " + LOAD + "/Page2", "click " + LOAD + "/Slot3");
             Assert.Equal(YES_NO + "/Text \"Write over this save?\"", game.Line(YES_NO + "/Text"));
+            // The thumbnails and screenshot shown before are destroyed when replaced.
+            Assert.False(spThumb || spThumb.texture || spShot || spShot.texture);
             byte[] arrBefore = File.ReadAllBytes(strFile);
             game.Do("click " + YES_NO + "/No");
             Assert.False(game.Shown(YES_NO));

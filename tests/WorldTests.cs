@@ -1,4 +1,6 @@
+using System.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 /// <summary>
@@ -78,11 +80,20 @@ public class WorldTests
             game.Do("wheel 1", "wait 0.2");
             Assert.Contains("[icon_lamp]", game.Line(BAR + "/Slot0"));
 
-            // the letter's info, over the blur, with its picture
+            // the letter's info, over the blur of the image behind it, with its picture
+            RawImage rawBlur = csCommands.Find("Canvas/World/HUD/HUDBlur").GetComponent<RawImage>();
+            Texture2D texBehind = new Texture2D(512, 512);
+            texBehind.SetPixels(Enumerable.Repeat(Color.red, 512 * 512).ToArray());
+            rawBlur.texture = texBehind;
             game.Do("click " + BAR + "/Slot5", "wait 0.5");
             Assert.Contains("[icon_letter]", game.Line(INV + "/Info/Icon"));
             Assert.Contains("\"A letter, sealed with red wax.\"", game.Line(INV + "/Info/Text"));
             Assert.Contains("[texture 512x512]", game.Line("Canvas/World/HUD/HUDBlur"));
+            Texture texShown = rawBlur.texture;
+            Assert.Equal(Color.red, ((Texture2D)texShown).GetPixel(9, 9));
+            game.Do("wait 0.1");
+            Assert.False((bool)texShown);
+            Assert.True((bool)texBehind);
             game.Do("click " + INV + "/Info/Picture", "wait 0.5");
             Assert.Contains("[picture_letter_EN]", game.Line("Canvas/World/HUD/PictureDialog/Picture"));
             game.Do("key Escape", "wait 0.5");
