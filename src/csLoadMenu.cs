@@ -56,8 +56,10 @@ public class csLoadMenu : MenuBase
                 {
                     print("csLoadMenu::OnEnable FOUND strSavePath = " + strSavePath);
                     FileStream fs = new FileStream(strSavePath, FileMode.Open);
-                    mapSaves[iP, iS] = bf.Deserialize(fs) as csSaveData;
-                    fs.Close();
+                    // An unreadable save shows as an empty slot; the file is closed either way.
+                    try { mapSaves[iP, iS] = bf.Deserialize(fs) as csSaveData; }
+                    catch (System.Runtime.Serialization.SerializationException) { mapSaves[iP, iS] = null; }
+                    finally { fs.Close(); }
                 }
                 else { mapSaves[iP, iS] = null; }
             }//iS

@@ -115,10 +115,13 @@ public class SaveOptionsExtrasTests
             Assert.Equal(3, scene.mainGame.getDiaryPage());
             Assert.Contains("[playing music_tense, looping]", game.Line("Audio/MusicPlayer"));
 
-            // A later start on the same data folder finds the slot, and loads it in the game too.
+            // A later start on the same data folder finds the slot, and loads it in the game too;
+            // a damaged save beside it shows as an empty slot.
+            File.WriteAllText(Path.Combine(game.strData, "save_0-1.wsSave"), "not a save");
             game.Start();
             game.Do("click " + csGame.MAIN_MENU + "/New", "wait 1.5", "click " + csGame.TALK + "/Load", "wait 1.5");
             Assert.NotNull(game.Line(LOAD + "/Slot1/Date"));
+            Assert.Null(game.Line(LOAD + "/Slot2/Date"));
             game.Do("click " + LOAD + "/Slot1", "wait 2.5");
             Assert.Equal(csGame.TALK_TEXT + " \"The garden path is lit.\"", game.Line(csGame.TALK_TEXT));
             Assert.Equal(new[] { "lamp" }, game.scene.inventory.GetSaveData()[0]);
