@@ -32,8 +32,8 @@ public class csLog : MenuBase {
     }//Init()
 
     public void OnLogEvent(string strLog) { 
-        // no double-logs!
-        if (m_strFullLog.Contains(strLog)){
+        // no double-logs! (a whole entry, not a part of one)
+        if ((m_strFullLog + "\n\n").Contains("\n\n" + strLog + "\n\n")){
             return;
         }
 

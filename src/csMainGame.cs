@@ -1415,8 +1415,8 @@ public class csMainGame : MonoBehaviour
 	{
 		print("csMainGame::PositionSprites m_gameStepCur.iBG = " + (m_gameStepCur == null ? "null" : m_gameStepCur.iBG.ToString()) +  ", screen w/h = " + Screen.width + ", " + Screen.height);
 		
-		// no characters overlaying for HUD/world
-		if (m_gameStepCur == null || m_gameStepCur.iBG > 1000)
+		// no characters overlaying for HUD/world, nor on a step without substeps
+		if (m_gameStepCur == null || m_gameStepCur.iBG > 1000 || m_gameStepCur.arrSubSteps.Count == 0)
 		{
 			return;
 		}

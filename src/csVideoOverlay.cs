@@ -62,6 +62,8 @@ public class csVideoOverlay : MonoBehaviour
     // menus are distinct rooms -- don't play the video overlay on top of them
     void onEventMenuEnter()
     {
+        // A resume still pending from the last menu's exit would play over this menu.
+        CancelInvoke("onEventMenuExitActual");
         // Only a visible overlay is paused, so a menu never resumes a video that was stopped.
         if (rawImage.enabled)
         {
