@@ -268,19 +268,21 @@ public class csConfigMenu : MenuBase
 
     public void OnBtnWindow()
     {
-        goWindowHL.transform.position = btnWindow.transform.position;
         // Both modes force 1920x1080; only the fullscreen flag differs.
         Screen.SetResolution(1920, 1080, false);
-        m_optionsSaveData.bFullScreen = false;
+        // The mode changes only at the end of the frame, so the listeners, which read the old
+        // Screen.fullScreen, go first, and the mode chosen is set after them.
         csResolutionTracker.eventResolutinChange.Invoke();
+        goWindowHL.transform.position = btnWindow.transform.position;
+        m_optionsSaveData.bFullScreen = false;
     }
 
     public void OnBtnFullscreen()
     {
-        goWindowHL.transform.position = btnFullscreen.transform.position;
         Screen.SetResolution(1920, 1080, true);
-        m_optionsSaveData.bFullScreen = true;
         csResolutionTracker.eventResolutinChange.Invoke();
+        goWindowHL.transform.position = btnFullscreen.transform.position;
+        m_optionsSaveData.bFullScreen = true;
     }
 
     public void OnBtnEnglish()

@@ -108,6 +108,7 @@ namespace UnityEngine
                 if (!c.m_bDone && c.m_wait is WaitForEndOfFrame && c.m_iFrameStarted <= FrameCount) Step(c);
             }
             m_arrCoroutines.RemoveAll(c => c.m_bDone);
+            Screen.ApplyPending();
             Input.EndFrame();
             m_log?.Flush();
         }

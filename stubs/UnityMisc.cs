@@ -64,11 +64,19 @@ namespace UnityEngine
         public static int height { get; private set; }
         public static bool fullScreen { get; private set; }
 
-        internal static void Reset() { width = 1920; height = 1200; fullScreen = false; }
+        private static (int w, int h, bool bFullScreen)? m_pending;
+
+        internal static void Reset() { width = 1920; height = 1200; fullScreen = false; m_pending = null; }
+
+        /// <summary>Takes effect at the end of the frame, as in Unity.</summary>
+        public static void SetResolution(int w, int h, bool bFullScreen) { m_pending = (w, h, bFullScreen); }
 
         /// <summary>A change of size resizes the canvases and tells the active UIBehaviours.</summary>
-        public static void SetResolution(int w, int h, bool bFullScreen)
+        internal static void ApplyPending()
         {
+            if (m_pending == null) return;
+            var (w, h, bFullScreen) = m_pending.Value;
+            m_pending = null;
             fullScreen = bFullScreen;
             if (w == width && h == height) return;
             width = w;

@@ -159,6 +159,7 @@ public class SaveOptionsExtrasTests
             Assert.Equal(0.3f, game.scene.audioMusic.audioSource.volume);
             Assert.True(Screen.fullScreen);
             Assert.Equal((1920, 1080), (Screen.width, Screen.height));
+            Assert.Equal(game.scene.configMenu.btnFullscreen.transform.position, game.scene.configMenu.goWindowHL.transform.position);
             game.Do("click " + CONFIG + "/Window");
             Assert.False(Screen.fullScreen);
             game.Do("click " + CONFIG + "/Fullscreen", "click " + CONFIG + "/Back", "wait 1.5");
