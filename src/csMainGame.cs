@@ -572,9 +572,11 @@ public class csMainGame : MonoBehaviour
 		// ReadPixels must run after the frame has rendered, or it reads an incomplete back buffer.
 		yield return new WaitForEndOfFrame();
 
+		Destroy(texFullScreen);
 		texFullScreen = new UnityEngine.Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false );
 		rectFullScreen = new Rect( 0, 0, Screen.width, Screen.height );
 
+		Destroy(texSmall);
 		texSmall = new UnityEngine.Texture2D(SAVELOAD_WIDTH, SAVELOAD_HEIGHT, TextureFormat.RGB24, false );
 		rectSmall = new Rect( 0, 0, SAVELOAD_WIDTH, SAVELOAD_HEIGHT );
 
@@ -598,6 +600,7 @@ public class csMainGame : MonoBehaviour
 		texSmall.Apply();
 	
 
+		Destroy(spScreenshot);
 		spScreenshot = Sprite.Create(texSmall, rectSmall, v2ZeroZero, 1 );
 	}
 
@@ -1412,8 +1415,8 @@ public class csMainGame : MonoBehaviour
 	{
 		print("csMainGame::PositionSprites m_gameStepCur.iBG = " + (m_gameStepCur == null ? "null" : m_gameStepCur.iBG.ToString()) +  ", screen w/h = " + Screen.width + ", " + Screen.height);
 		
-		// no characters overlaying for HUD/world
-		if (m_gameStepCur == null || m_gameStepCur.iBG > 1000)
+		// no characters overlaying for HUD/world, nor on a step without substeps
+		if (m_gameStepCur == null || m_gameStepCur.iBG > 1000 || m_gameStepCur.arrSubSteps.Count == 0)
 		{
 			return;
 		}

@@ -57,6 +57,7 @@ public class SaveOptionsExtrasTests
             Image imThumb = csCommands.Find(LOAD + "/Slot3/Thumb").GetComponent<Image>();
             Assert.True(imThumb.enabled);
             Assert.Equal(spShot.texture.GetRawTextureData(), imThumb.sprite.texture.GetRawTextureData());
+            Sprite spThumb = imThumb.sprite;
 
             game.Do("click " + LOAD + "/Page1");
             Assert.Null(game.Line(LOAD + "/Slot3/Date"));
@@ -68,6 +69,8 @@ public class SaveOptionsExtrasTests
             game.Do("wait 1.5", "click " + csGame.TALK + "/Config", "wait 1.5", "click " + CONFIG + "/Save", "wait 1.5",
                 "click " + LOAD + "/Page2", "click " + LOAD + "/Slot3");
             Assert.Equal(YES_NO + "/Text \"Write over this save?\"", game.Line(YES_NO + "/Text"));
+            // The thumbnails and screenshot shown before are destroyed when replaced.
+            Assert.False(spThumb || spThumb.texture || spShot || spShot.texture);
             byte[] arrBefore = File.ReadAllBytes(strFile);
             game.Do("click " + YES_NO + "/No");
             Assert.False(game.Shown(YES_NO));
@@ -112,10 +115,13 @@ public class SaveOptionsExtrasTests
             Assert.Equal(3, scene.mainGame.getDiaryPage());
             Assert.Contains("[playing music_tense, looping]", game.Line("Audio/MusicPlayer"));
 
-            // A later start on the same data folder finds the slot, and loads it in the game too.
+            // A later start on the same data folder finds the slot, and loads it in the game too;
+            // a damaged save beside it shows as an empty slot.
+            File.WriteAllText(Path.Combine(game.strData, "save_0-1.wsSave"), "not a save");
             game.Start();
             game.Do("click " + csGame.MAIN_MENU + "/New", "wait 1.5", "click " + csGame.TALK + "/Load", "wait 1.5");
             Assert.NotNull(game.Line(LOAD + "/Slot1/Date"));
+            Assert.Null(game.Line(LOAD + "/Slot2/Date"));
             game.Do("click " + LOAD + "/Slot1", "wait 2.5");
             Assert.Equal(csGame.TALK_TEXT + " \"The garden path is lit.\"", game.Line(csGame.TALK_TEXT));
             Assert.Equal(new[] { "lamp" }, game.scene.inventory.GetSaveData()[0]);
@@ -153,6 +159,7 @@ public class SaveOptionsExtrasTests
             Assert.Equal(0.3f, game.scene.audioMusic.audioSource.volume);
             Assert.True(Screen.fullScreen);
             Assert.Equal((1920, 1080), (Screen.width, Screen.height));
+            Assert.Equal(game.scene.configMenu.btnFullscreen.transform.position, game.scene.configMenu.goWindowHL.transform.position);
             game.Do("click " + CONFIG + "/Window");
             Assert.False(Screen.fullScreen);
             game.Do("click " + CONFIG + "/Fullscreen", "click " + CONFIG + "/Back", "wait 1.5");
