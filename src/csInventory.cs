@@ -119,12 +119,13 @@ public class csInventory : MonoBehaviour, IEndDragHandler, IBeginDragHandler
                 string[] arrStrItems = arrData[0];
                 for (int i = 0; i < arrStrItems.Length; i++)
                 { 
-                    if (GetAnyItem(arrStrItems[i]) != null)
+                    InventoryItem item = GetAnyItem(arrStrItems[i]);
+                    if (item != null)
                     {
                         print("... try adding arrStrItems[" + i + "] = " + arrStrItems[i]);
                         // A name with no definition (or none) is left out, so the lists hold no
                         // null entries.
-                        arrCollectedItems.Add(GetAnyItem(arrStrItems[i]));
+                        arrCollectedItems.Add(item);
                     }
                 }
             }
@@ -140,8 +141,9 @@ public class csInventory : MonoBehaviour, IEndDragHandler, IBeginDragHandler
                 for (int i = 0; i < arrStrDeleted.Length; i++)
                 {
                     print("... try adding arrStrDeleted[" + i + "] = " + arrStrDeleted[i]);
-                    if (GetAnyItem(arrStrDeleted[i]) != null)
-                        arrDeletedItems.Add(GetAnyItem(arrStrDeleted[i]));
+                    InventoryItem item = GetAnyItem(arrStrDeleted[i]);
+                    if (item != null)
+                        arrDeletedItems.Add(item);
                 }
             }
         }

@@ -177,8 +177,9 @@ public class csPuzzleLock : csPuzzleBase
             // Euler z is between 0 and 360, rounded to whole degrees; the difference is taken
             // either way round, so a password of 350 with margin 15 accepts a knob at 5 too.
             int iCurrent = (int)(goKnob.transform.rotation.eulerAngles.z + 0.5f);
+            int iDiff = Mathf.Abs(iCurrent - iDegreePassword);
             bMatch = (bMatch && 
-                (Mathf.Abs(iCurrent - iDegreePassword) <= iDegreeMargin || 360 - Mathf.Abs(iCurrent - iDegreePassword) <= iDegreeMargin));
+                (iDiff <= iDegreeMargin || 360 - iDiff <= iDegreeMargin));
             print("csPuzzleLock::CheckPassword checking angle m_iDegreePassword = " + iDegreePassword + ", current = " + iCurrent + ", bMatch = " + bMatch);
         }
 
