@@ -225,10 +225,8 @@ public partial class csScene
         csPuzzlePieces dial = Pieces(goPuzzles, "Puzzle_Dial");
         GameObject goDialAnswer = Answer(dial, "DialMark", 0, 40);
         goDialAnswer.transform.rotation = Quaternion.Euler(0, 0, 90);
-        Piece(dial, "Wheel", 0, 40, null);
-        ((RectTransform)dial.arrPieces[0].goPiece.transform).sizeDelta = new Vector2(140, 140);
-        Piece(dial, "Hub", 0, 40, null);
-        ((RectTransform)dial.arrPieces[1].goPiece.transform).sizeDelta = new Vector2(80, 80);
+        ((RectTransform)Piece(dial, "Wheel", 0, 40, null).goPiece.transform).sizeDelta = new Vector2(140, 140);
+        ((RectTransform)Piece(dial, "Hub", 0, 40, null).goPiece.transform).sizeDelta = new Vector2(80, 80);
         csPuzzlePieces.cPuzzlePiece ring = Piece(dial, "Ring", 0, 40, goDialAnswer);
         ((RectTransform)ring.goPiece.transform).sizeDelta = new Vector2(300, 300);
         Texture2D texRing = new Texture2D(300, 300);
@@ -242,8 +240,9 @@ public partial class csScene
         ring.goPiece.GetComponent<Image>().sprite = Sprite.Create(texRing, new Rect(0, 0, 300, 300), Vector2.zero, 100);
         foreach (csPuzzlePieces.cPuzzlePiece part in dial.arrPieces)
         {
-            part.goPiece.GetComponent<csDragHandler>().bRotateRoundCenter = true;
-            part.goPiece.GetComponent<csDragHandler>().bDragOnTop = false;
+            csDragHandler drag = part.goPiece.GetComponent<csDragHandler>();
+            drag.bRotateRoundCenter = true;
+            drag.bDragOnTop = false;
         }
         Img("Handle", ring.goPiece, 150, 0, 60, 60, "dial_handle");
         dial.goActivateOnComplete = Img("DrawerOpen", dial.gameObject, 0, -250, 400, 100, "dial_drawer_open", false).gameObject;
