@@ -751,7 +751,7 @@ public class csMainGame : MonoBehaviour
 						// true marks one never seen before, which stops skip mode so unseen text
 						// is not skipped. An iBG of exactly 1000 matches neither this test nor the
 						// world-step test below.
-						if (m_gameStepCur != null && m_gameStepCur.iBG < 1000 && m_csConfigMenu.NotifySeenStepName(m_gameStepCur.strName))
+						if (m_gameStepCur != null && m_gameStepCur.iBG < csDB.WORLD_DELIMITER && m_csConfigMenu.NotifySeenStepName(m_gameStepCur.strName))
 						{
 							// new step, clear easy mode
 							print("csMainGame::SetGameState reached NEW step ... stopping skip");							
@@ -759,7 +759,7 @@ public class csMainGame : MonoBehaviour
 						}
 
 						// WorldStep override - clear easy skip mode if reached our first world step
-						if (m_csCharTalk.GetSkipToEnabled() && m_gameStepCur.iBG > 1000  && !IsVideoOnStep())
+						if (m_csCharTalk.GetSkipToEnabled() && m_gameStepCur.iBG > csDB.WORLD_DELIMITER && !IsVideoOnStep())
 						{
 							print("csMainGame::SetGameState reached WORLD step ... stopping skip");							
 							m_csCharTalk.SetSkipToEnabled(false);							
@@ -1416,7 +1416,7 @@ public class csMainGame : MonoBehaviour
 		print("csMainGame::PositionSprites m_gameStepCur.iBG = " + (m_gameStepCur == null ? "null" : m_gameStepCur.iBG.ToString()) +  ", screen w/h = " + Screen.width + ", " + Screen.height);
 		
 		// no characters overlaying for HUD/world, nor on a step without substeps
-		if (m_gameStepCur == null || m_gameStepCur.iBG > 1000 || m_gameStepCur.arrSubSteps.Count == 0)
+		if (m_gameStepCur == null || m_gameStepCur.iBG > csDB.WORLD_DELIMITER || m_gameStepCur.arrSubSteps.Count == 0)
 		{
 			return;
 		}
@@ -1459,7 +1459,7 @@ public class csMainGame : MonoBehaviour
 		print("csMainMenu::FadeEnd");
 
 		// show dialog if there are no steps for the current step
-		if (m_gameStepCur != null && m_gameStepCur.iBG > 1000 && m_gameStepCur.strNextStep == null && m_gameStepCur.fAutoContinueTime <= 0)
+		if (m_gameStepCur != null && m_gameStepCur.iBG > csDB.WORLD_DELIMITER && m_gameStepCur.strNextStep == null && m_gameStepCur.fAutoContinueTime <= 0)
 		{
 			// pause menu also has load/save etc
 			SetActiveAndFade(true, m_goPauseMenu);
