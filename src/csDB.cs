@@ -363,7 +363,7 @@ public class csDB : MonoBehaviour {
                     iIdxEnd = gameStep.strRaw.Length;
                 }
                 if (iIdxStart - MUSIC.Length > -1 && iIdxStart < iSubstepIdx) {
-                    gameStep.iMusidIDX = int.Parse(gameStep.strRaw.Substring(iIdxStart, iIdxEnd - iIdxStart));
+                    gameStep.iMusicIDX = int.Parse(gameStep.strRaw.Substring(iIdxStart, iIdxEnd - iIdxStart));
                 }
 
                 iIdxStart = gameStep.strRaw.IndexOf(VIDEO_OVERLAY) + VIDEO_OVERLAY.Length;
@@ -519,7 +519,7 @@ public class csDB : MonoBehaviour {
                     iIdxStart = gameSubStep.strRaw.IndexOf(MUSIC) + MUSIC.Length;
                     iIdxEnd = gameSubStep.strRaw.IndexOf('\n', iIdxStart);
                     if (iIdxStart - MUSIC.Length > -1) {
-                        gameSubStep.iMusidIDX = int.Parse(gameSubStep.strRaw.Substring(iIdxStart, iIdxEnd - iIdxStart));
+                        gameSubStep.iMusicIDX = int.Parse(gameSubStep.strRaw.Substring(iIdxStart, iIdxEnd - iIdxStart));
                     }
 
                     iIdxStart = gameSubStep.strRaw.IndexOf(VIDEO_OVERLAY) + VIDEO_OVERLAY.Length;
@@ -709,7 +709,7 @@ public class csDB : MonoBehaviour {
         public string strItemDelete;
         public int iCharFG;
         public Sprite spCharFG;
-        public int iMusidIDX;
+        public int iMusicIDX;
         public string strSfxSoundName;
         public int iVideoOverlayIDx;
         public string strCharName;
@@ -733,7 +733,7 @@ public class csDB : MonoBehaviour {
         public StaticBackgrounInfo bgInfo;
         public string strChoice;
         public string strNextStep;
-        public int iMusidIDX;
+        public int iMusicIDX;
         public string strSfxSoundName;
         public float fAutoContinueTime;
         public int iVideoOverlayIDx;

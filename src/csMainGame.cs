@@ -1167,14 +1167,14 @@ public class csMainGame : MonoBehaviour
 				}
 			}
 			
-			print("csMainGame::SetupGameStepVisuals m_gameStepCur.iMusidIDX = " + m_gameStepCur.iMusidIDX + ", name = " + m_gameStepCur.strName);
+			print("csMainGame::SetupGameStepVisuals m_gameStepCur.iMusicIDX = " + m_gameStepCur.iMusicIDX + ", name = " + m_gameStepCur.strName);
 			// Music index above 0 starts that track, below 0 stops music, and 0 leaves the current
 			// music playing. The same rule holds for video overlays and the substep values below.
-			if (m_gameStepCur.iMusidIDX > 0)
+			if (m_gameStepCur.iMusicIDX > 0)
 			{
-				m_csAudioPlayerMusic.PlayMusicIDX(true, m_gameStepCur.iMusidIDX);
+				m_csAudioPlayerMusic.PlayMusicIDX(true, m_gameStepCur.iMusicIDX);
 			}
-			else if (m_gameStepCur.iMusidIDX < 0)
+			else if (m_gameStepCur.iMusicIDX < 0)
 			{
 				m_csAudioPlayerMusic.PlayMusicIDX(false, -1);			
 			}
@@ -1380,11 +1380,11 @@ public class csMainGame : MonoBehaviour
 		}
 
 
-		if (gameSubStep.iMusidIDX > 0)
+		if (gameSubStep.iMusicIDX > 0)
 		{
-			m_csAudioPlayerMusic.PlayMusicIDX(true, gameSubStep.iMusidIDX);
+			m_csAudioPlayerMusic.PlayMusicIDX(true, gameSubStep.iMusicIDX);
 		}
-		else if (gameSubStep.iMusidIDX < 0)
+		else if (gameSubStep.iMusicIDX < 0)
 		{
 			m_csAudioPlayerMusic.PlayMusicIDX(false, -1);			
 		}

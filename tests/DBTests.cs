@@ -90,11 +90,11 @@ CNT = 再見
         csDB.cGameStep step = m_db.getGameStep("First");
         Assert.Equal(1, step.iChapter);
         Assert.Equal(1, step.iStep);
-        Assert.Equal(2, step.iMusidIDX);
+        Assert.Equal(2, step.iMusicIDX);
         Assert.Same(m_db.goBG_static, step.goBG);
         Assert.Equal(2, step.arrSubSteps.Count);
         Assert.Equal((1.5f, 0.8f), (step.fAutoContinueTime, step.arrSubSteps[0].fCharScale1));
-        Assert.Equal(3, step.arrSubSteps[0].iMusidIDX);
+        Assert.Equal(3, step.arrSubSteps[0].iMusicIDX);
         Assert.Equal("Hello EN.\n", step.arrSubSteps[0].strText);
         Assert.Same(m_db.arrFGChars[1], step.arrSubSteps[0].spCharFG);
         Assert.Equal("key, rope", step.arrSubSteps[1].strItemDelete);
