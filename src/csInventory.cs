@@ -74,7 +74,7 @@ public class csInventory : MonoBehaviour, IEndDragHandler, IBeginDragHandler
     void Start()
     {
         ShowDisplay(false, true);
-        ShowInto(false);
+        ShowInfo(false);
         UpdateDisplay();
 
     }
@@ -160,9 +160,9 @@ public class csInventory : MonoBehaviour, IEndDragHandler, IBeginDragHandler
         mainGame.SetActiveAndFade(bShow, goInventoryDisplayContainer, null, FADE_TIME_S);
         if (bDisplayVisible) { UpdateDisplay(); }
 
-        // Hiding the bar also hides the info panel. ShowInto is told not to hide the bar again,
+        // Hiding the bar also hides the info panel. ShowInfo is told not to hide the bar again,
         // which would repeat this call.
-        if (!bShow & bHideInfo && bInfoVisible) { ShowInto(false, -1, true); }
+        if (!bShow & bHideInfo && bInfoVisible) { ShowInfo(false, -1, true); }
     }
 
     public void ToggleDisply()
@@ -179,13 +179,13 @@ public class csInventory : MonoBehaviour, IEndDragHandler, IBeginDragHandler
         if (bInfoVisible)
         {
             // Rebuilds the open info panel so its icon and text follow a new language.
-            ShowInto(true, m_iLastShownInfoIdx);
+            ShowInfo(true, m_iLastShownInfoIdx);
         }
     }
 
-    public void ShowInto(bool bShow, int idx = -1, bool bDisplayHideAsWell = true)
+    public void ShowInfo(bool bShow, int idx = -1, bool bDisplayHideAsWell = true)
     {
-        print("csInventory::ShowInto bShow/idx = " + bShow + ", " + idx);
+        print("csInventory::ShowInfo bShow/idx = " + bShow + ", " + idx);
 
         // An index out of range is handled as a hide request.
         if (bShow && idx > -1 && idx < arrCollectedItems.Count)
@@ -221,13 +221,13 @@ public class csInventory : MonoBehaviour, IEndDragHandler, IBeginDragHandler
             mainGame.SetActiveAndFade(false, goInventoryInfoContainer);
             mainGame.SetActiveAndFade(false, goHUDBlurContainer, null, csMainGame.BLACK_FG_FADE_FAST_OUT);
 
-            // Passes false so the nested ShowDisplay does not call ShowInto again.
+            // Passes false so the nested ShowDisplay does not call ShowInfo again.
             if (bDisplayHideAsWell) { ShowDisplay(false, false); } // explicit false displayHideAsWell, because don't want to trigger re-triggering of showinfo since info is already hidden before we get here
         }
     }
     public void ToggleInfo()
     {
-        ShowInto(!bInfoVisible, m_iLastShownInfoIdx);
+        ShowInfo(!bInfoVisible, m_iLastShownInfoIdx);
     }
 
     public void ShowPicture()
@@ -447,12 +447,12 @@ public class csInventory : MonoBehaviour, IEndDragHandler, IBeginDragHandler
             iLastInfoIdx = -1;
             // Clicking the item that is already shown hides only the panel and leaves the bar
             // open.
-            ShowInto(false, iLastInfoIdx, false);
+            ShowInfo(false, iLastInfoIdx, false);
         }
         else
         {
             iLastInfoIdx = iRealIdx;
-            ShowInto(true, iLastInfoIdx);
+            ShowInfo(true, iLastInfoIdx);
         }
     }
 
