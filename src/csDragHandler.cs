@@ -33,7 +33,7 @@ public class csDragHandler : MonoBehaviour, IDragHandler, IEventSystemHandler, I
     /// Mouse movement larger than this many pixels in one frame is treated as a jump and ignored
     /// while rotating.
     /// </summary>
-    float v2DragLimit = 300;
+    float fDragLimit = 300;
 
     [Space(20)]
     public Vector2 v2ConstraintsX;
@@ -82,7 +82,7 @@ public class csDragHandler : MonoBehaviour, IDragHandler, IEventSystemHandler, I
         // used directly as a pixel index, so it matches only when the rect is the texture's size.
         Texture2D tex = GetComponent<Image>().sprite.texture;
 
-        Vector2 xy = myAnonymousMouseDown(eventData.position);
+        Vector2 xy = ScreenToPixel(eventData.position);
         UnityEngine.Color c = tex.GetPixel((int)xy.x, (int)xy.y);
         print("csDragHandler::OnDrag this = " + this + ", xy = " + xy + ", c = " + c);
         if (c.a > 0.1f)
@@ -144,16 +144,16 @@ public class csDragHandler : MonoBehaviour, IDragHandler, IEventSystemHandler, I
                 List<RaycastResult> results = new List<RaycastResult>();
                 EventSystem.current.RaycastAll(eventData, results);
 
-                csDragHandler myDragHandler = null;
+                csDragHandler dragHandler = null;
                 if (results.Count > 0)
                 {
 
                     for (int i = 0; i < results.Count; ++i)
                     {
-                        myDragHandler = results[i].gameObject.GetComponent<csDragHandler>();
+                        dragHandler = results[i].gameObject.GetComponent<csDragHandler>();
                         print("csDragHandler::OnDragBegin checking raycastResults[" + i + "].gameObject = " + results[i].gameObject);
 
-                        if (myDragHandler != null && myDragHandler != this && myDragHandler.CanDrag(eventData))
+                        if (dragHandler != null && dragHandler != this && dragHandler.CanDrag(eventData))
                         {
                             goForwardingTarget = results[i].gameObject;
                             goForwardingTarget.GetComponent<IBeginDragHandler>().OnBeginDrag(eventData);
@@ -231,7 +231,7 @@ public class csDragHandler : MonoBehaviour, IDragHandler, IEventSystemHandler, I
         {
             
             Vector2 v2Mouse = GUIUtility.GUIToScreenPoint(Input.mousePosition);
-            if (Mathf.Abs(v2LastConvertedMSPos.x - v2Mouse.x) > v2DragLimit || Mathf.Abs(v2LastConvertedMSPos.y - v2Mouse.y) > v2DragLimit)
+            if (Mathf.Abs(v2LastConvertedMSPos.x - v2Mouse.x) > fDragLimit || Mathf.Abs(v2LastConvertedMSPos.y - v2Mouse.y) > fDragLimit)
             {
                 print("csDragHandler::OnDrag *WARNING* drag jump detected v2MSConverted = " + v2Mouse + ", v2LastConvertedMSPos = " + v2LastConvertedMSPos);
                 v2LastConvertedMSPos = v2Mouse;
@@ -393,11 +393,11 @@ public class csDragHandler : MonoBehaviour, IDragHandler, IEventSystemHandler, I
     /// Turns a screen point into pixel coordinates from the rect's bottom-left corner by shifting
     /// the centred local point by half the size; a point outside gives (0,0).
     /// </summary>
-    Vector2 myAnonymousMouseDown(Vector2 pos1)
+    Vector2 ScreenToPixel(Vector2 v2ScreenPos)
     {
         Vector2 localPos;
         RectTransform myRect = GetComponent<RectTransform>();
-        bool bOnPicture = RectTransformUtility.ScreenPointToLocalPointInRectangle(myRect, pos1, null, out localPos);
+        bool bOnPicture = RectTransformUtility.ScreenPointToLocalPointInRectangle(myRect, v2ScreenPos, null, out localPos);
         if (!bOnPicture)
         {
             return new Vector2(0, 0);
