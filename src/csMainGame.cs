@@ -1701,10 +1701,10 @@ public class csMainGame : MonoBehaviour
 	/// <summary>
 	/// Fades only when fFadeTime &gt; 0 and the object has a CanvasGroup; otherwise active state
 	/// and alpha are set at once. The default -1 maps to the PANEL_FADE_DEFAULT values, which are
-	/// 0, so default calls are instant. fDone is a method name on this component and is still
+	/// 0, so default calls are instant. strDone is a method name on this component and is still
 	/// invoked when go is null, so a callback chain keeps going.
 	/// </summary>
-	public void SetActiveAndFade(bool bActive, GameObject go, string fDone = null, float fFadeTime = -1f, GameObject goTester = null)
+	public void SetActiveAndFade(bool bActive, GameObject go, string strDone = null, float fFadeTime = -1f, GameObject goTester = null)
 	{
 		if(go == goTester)
 		{
@@ -1713,9 +1713,9 @@ public class csMainGame : MonoBehaviour
 
 		if (go == null)
 		{
-			if (fDone != null)
+			if (strDone != null)
 			{								
-				Invoke(fDone, .01f);
+				Invoke(strDone, .01f);
 			}
 			return;
 		}
@@ -1749,7 +1749,7 @@ public class csMainGame : MonoBehaviour
 				SetActiveAndFade(bActive, go, null, 0);
 			}
 			
-			m_mapGOFades[go] = SetActiveAndFadeCo(bActive, go, cg, fDone, fFadeTime, goTester);
+			m_mapGOFades[go] = SetActiveAndFadeCo(bActive, go, cg, strDone, fFadeTime, goTester);
 
 			StartCoroutine(m_mapGOFades[go]);
 		}
@@ -1763,7 +1763,7 @@ public class csMainGame : MonoBehaviour
 		}
 	}
 		
-	public IEnumerator SetActiveAndFadeCo(bool bActive, GameObject go, CanvasGroup cg, string fDone = null, float fFadeTime = -1f, GameObject goTester = null)
+	public IEnumerator SetActiveAndFadeCo(bool bActive, GameObject go, CanvasGroup cg, string strDone = null, float fFadeTime = -1f, GameObject goTester = null)
 	{									
 		if (cg != null && fFadeTime > 0)		
 		{						
@@ -1823,9 +1823,9 @@ public class csMainGame : MonoBehaviour
 			// remove from doing
 			m_mapGOFades.Remove(go);
 			
-			if (fDone != null)
+			if (strDone != null)
 			{				
-				Invoke(fDone, .01f);
+				Invoke(strDone, .01f);
 			}			
 		}	
 		else
