@@ -321,13 +321,13 @@ public class csConfigMenu : MenuBase
         m_optionsSaveData.fSliderMusic = sliderMusic.value;
     }
 
-    public void SetSpeedText(float fVolume)
+    public void SetSpeedText(float fSpeedText)
     {
         mainGame.SetSpeedText(sliderText.value);
         m_optionsSaveData.fSliderText = sliderText.value;
     }
 
-    public void SetSpeedAuto(float fVolume)
+    public void SetSpeedAuto(float fSpeedAuto)
     {
         mainGame.SetSpeedAuto(sliderAuto.value);
         m_optionsSaveData.fSliderAuto = sliderAuto.value;
