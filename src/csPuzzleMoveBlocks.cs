@@ -97,8 +97,8 @@ public class csPuzzleMoveBlocks : csPuzzleBase {
             m_bInited = true;
             // Saved positions are in a 1920×1200 reference space; e.g. x 960 saved at 1920 wide
             // becomes 640 at 1280 wide.
-            float fRatioX = ((float)Screen.width / 1920.0f);
-            float fRatioY = ((float)Screen.height / 1200.0f);
+            float fRatioX = Screen.width / 1920.0f;
+            float fRatioY = Screen.height / 1200.0f;
 
             for (int i = 0; i < arrPieces.Length; i++)
             {
@@ -136,8 +136,8 @@ public class csPuzzleMoveBlocks : csPuzzleBase {
     {
         List<float> arrData = new List<float>();
 
-        float fRatioX = ((float)Screen.width / 1920.0f);
-        float fRatioY = ((float)Screen.height / 1200.0f);
+        float fRatioX = Screen.width / 1920.0f;
+        float fRatioY = Screen.height / 1200.0f;
         for (int i = 0; i < arrPieces.Length; i++)
         {
             // Divided by the screen ratio so the numbers stay in reference space at any

@@ -166,7 +166,7 @@ public class csPuzzlePieces : csPuzzleBase, IEndDragHandler, IDropHandler
                 // the first state, taken once, before any saved positions
                 if (arrPieceLocations.Count < arrPieces.Length)
                 {
-                    arrPieceLocations.Add((Vector3)goI.GetComponent<RectTransform>().anchoredPosition);
+                    arrPieceLocations.Add(goI.GetComponent<RectTransform>().anchoredPosition);
                     arrPieceTurns.Add(goI.transform.rotation.eulerAngles.z);
                 }
                 if (m_arrSaveData != null)
@@ -227,7 +227,7 @@ public class csPuzzlePieces : csPuzzleBase, IEndDragHandler, IDropHandler
         List<float> arr = new List<float>();
         foreach (cPuzzlePiece oPiece in arrPieces)
         {
-            Vector3 v = (Vector3)oPiece.goPiece.GetComponent<RectTransform>().anchoredPosition;
+            Vector3 v = oPiece.goPiece.GetComponent<RectTransform>().anchoredPosition;
             arr.Add(v.x);
             arr.Add(v.y);
             arr.Add(oPiece.goPiece.transform.rotation.eulerAngles.z);

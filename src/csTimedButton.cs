@@ -33,7 +33,7 @@ public class csTimedButton : MonoBehaviour {
         iTimeCounter++;
         // The bar starts at 0.1 and fills over iTimeSeconds. At 300 seconds it reaches 0.99 at
         // second 267, because of the 0.1 starting size.
-        mScrollbar.size = MIN_SIZE + (((float)iTimeCounter) / ((float)iTimeSeconds));
+        mScrollbar.size = MIN_SIZE + ((float)iTimeCounter / iTimeSeconds);
         if (mScrollbar.size < 0.99f)
         {
             Invoke("OnTime", 1.0f);
