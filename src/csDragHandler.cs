@@ -268,7 +268,7 @@ public class csDragHandler : MonoBehaviour, IDragHandler, IEventSystemHandler, I
                 fRotDiff += 360;
             }
 
-            transform.rotation = Quaternion.Euler(new Vector3(0, 0, fAngleZ)); ;
+            transform.rotation = Quaternion.Euler(new Vector3(0, 0, fAngleZ));
 
             if(goRotateInner != null)
             {

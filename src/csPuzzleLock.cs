@@ -276,7 +276,7 @@ public class csPuzzleLock : csPuzzleBase
         b.colors = cb;
 
         // so we don't get color artifacts because of olight/pressed
-        EventSystem.current.SetSelectedGameObject(null); ;
+        EventSystem.current.SetSelectedGameObject(null);
     }
 
     public void CheckColorPassword()
@@ -440,7 +440,7 @@ public class csPuzzleLock : csPuzzleBase
 
 
         // so it doesn't take spacebar press as new press
-        EventSystem.current.SetSelectedGameObject(null); ;
+        EventSystem.current.SetSelectedGameObject(null);
 
         if (bAutoCheckPassword)
         {
@@ -460,7 +460,7 @@ public class csPuzzleLock : csPuzzleBase
         tftmp.text = iCurNmb.ToString();
 
         // so it doesn't take spacebar press as new press
-        EventSystem.current.SetSelectedGameObject(null); ;
+        EventSystem.current.SetSelectedGameObject(null);
 
         if (bAutoCheckPassword)
         {
