@@ -252,10 +252,10 @@ public partial class csScene
         mainGame.goVideoOverlay = goVideo;
     }
 
-    /// <summary>Hotspots of the world backgrounds; the world's issue fills them in.</summary>
+    /// <summary>Hotspots of the world backgrounds, in csScene.World.cs.</summary>
     partial void BuildWorldHotspots(GameObject goHall, GameObject goStudy);
 
-    /// <summary>The puzzles, in m_arrPuzzles; the puzzles' issue fills them in.</summary>
+    /// <summary>The puzzles, in m_arrPuzzles, in csScene.Puzzles.cs.</summary>
     partial void BuildPuzzles(GameObject goPuzzles);
 
     private void BuildHud()
