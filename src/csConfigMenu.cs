@@ -47,7 +47,7 @@ public class csConfigMenu : MenuBase
     {
         m_strSavePath = Application.persistentDataPath + STR_FILENAME;
         
-        csResolutionTracker.eventResolutinChange.AddListener(onEventResolutionChange);
+        csResolutionTracker.eventResolutionChange.AddListener(onEventResolutionChange);
 
         print("csConfigMenu::Init SEARCHING strSavePath = " + m_strSavePath);
 
@@ -272,7 +272,7 @@ public class csConfigMenu : MenuBase
         Screen.SetResolution(1920, 1080, false);
         // The mode changes only at the end of the frame, so the listeners, which read the old
         // Screen.fullScreen, go first, and the mode chosen is set after them.
-        csResolutionTracker.eventResolutinChange.Invoke();
+        csResolutionTracker.eventResolutionChange.Invoke();
         goWindowHL.transform.position = btnWindow.transform.position;
         m_optionsSaveData.bFullScreen = false;
     }
@@ -280,7 +280,7 @@ public class csConfigMenu : MenuBase
     public void OnBtnFullscreen()
     {
         Screen.SetResolution(1920, 1080, true);
-        csResolutionTracker.eventResolutinChange.Invoke();
+        csResolutionTracker.eventResolutionChange.Invoke();
         goWindowHL.transform.position = btnFullscreen.transform.position;
         m_optionsSaveData.bFullScreen = true;
     }

@@ -48,7 +48,7 @@ public class csDragHandler : MonoBehaviour, IDragHandler, IEventSystemHandler, I
     private bool bDragging;
 
     private Vector2 v2OriginalPos;
-    private Vector2 v2OriginalAncoredPos;
+    private Vector2 v2OriginalAnchoredPos;
 
     private Vector2 v2LastConvertedMSPos;
 
@@ -56,7 +56,7 @@ public class csDragHandler : MonoBehaviour, IDragHandler, IEventSystemHandler, I
 
     private int iDragCounter;
 
-    private float fRotateOffest;
+    private float fRotateOffset;
 
     private RectTransform myRectTransform;
     
@@ -68,7 +68,7 @@ public class csDragHandler : MonoBehaviour, IDragHandler, IEventSystemHandler, I
         v2OriginalPos = transform.position;
 
         myRectTransform = GetComponent<RectTransform>();
-        v2OriginalAncoredPos = myRectTransform.anchoredPosition;
+        v2OriginalAnchoredPos = myRectTransform.anchoredPosition;
     }
 
     void OnEnable()
@@ -133,7 +133,7 @@ public class csDragHandler : MonoBehaviour, IDragHandler, IEventSystemHandler, I
             {
                 // The current rotation is stored as the offset so the piece does not snap when the
                 // first drag frame is applied.
-                fRotateOffest = -transform.rotation.eulerAngles.z;
+                fRotateOffset = -transform.rotation.eulerAngles.z;
                 iDragCounter = 0;
             }
             else
@@ -244,14 +244,14 @@ public class csDragHandler : MonoBehaviour, IDragHandler, IEventSystemHandler, I
             v2Mouse.y -= transform.position.y;
 
             float fAngleZ =  Mathf.Atan2(v2Mouse.y, v2Mouse.x) * Mathf.Rad2Deg;
-            fAngleZ += fRotateOffest;
+            fAngleZ += fRotateOffset;
 
             // The first rotation frame applies nothing and only stores the offset; later frames
             // turn the piece by the mouse's angle from there.
             if ( iDragCounter++ == 0)
             {
                 // capture and set initial offest .. to correct for rotstion and mouse angle
-                fRotateOffest = -fAngleZ;
+                fRotateOffset = -fAngleZ;
                 return;
             }
 
@@ -285,10 +285,10 @@ public class csDragHandler : MonoBehaviour, IDragHandler, IEventSystemHandler, I
         {
             // Moves by the pointer delta in screen units, then clamps; X clamps to [x, y], Y to
             // [y, x] because Y limits are stored top first.
-            Vector2 v2PosDraged = transform.position + (Vector3)eventData.delta;
-            v2LastConvertedMSPos = v2PosDraged;
+            Vector2 v2PosDragged = transform.position + (Vector3)eventData.delta;
+            v2LastConvertedMSPos = v2PosDragged;
 
-            Vector2 v2PosClamped = v2PosDraged;
+            Vector2 v2PosClamped = v2PosDragged;
             if (v2ConstraintsX_outter.x != 0 || v2ConstraintsX_outter.y != 0)
             {
                 if (v2PosClamped.x < v2ConstraintsX_outter.x)
@@ -448,10 +448,10 @@ public class csDragHandler : MonoBehaviour, IDragHandler, IEventSystemHandler, I
         // piece is then clamped.
         if (!bEnableDrag && myRectTransform != null )
         {
-            if (myRectTransform.anchoredPosition != v2OriginalAncoredPos)
+            if (myRectTransform.anchoredPosition != v2OriginalAnchoredPos)
             {
                 print("csDragHandler::CheckPosition ***WARNING*** detected movement in drag dissabled item .. attempting to correct");
-                myRectTransform.anchoredPosition = v2OriginalAncoredPos;
+                myRectTransform.anchoredPosition = v2OriginalAnchoredPos;
             }
         }
 

@@ -50,7 +50,7 @@ public class csExtraMenu : MenuBase
         [SerializeField] public string strStepName;
     }
 
-    private const int MODE_GALERY = 0;
+    private const int MODE_GALLERY = 0;
     private const int MODE_ENDINGS = 1;
 
     private int m_iMode;
@@ -59,7 +59,7 @@ public class csExtraMenu : MenuBase
     private List<int> m_arrAvailableGallery = new List<int>();
     private List<int> m_arrAvailableEndings = new List<int>();
 
-    private cGalleryDisplay m_activeGaleryOverlay;
+    private cGalleryDisplay m_activeGalleryOverlay;
 
     public int[] GetSaveDataGallery()
     {
@@ -90,7 +90,7 @@ public class csExtraMenu : MenuBase
     private void OnEnable()
     {
         // Every time the menu opens it returns to the gallery, but m_iPage keeps its last value.
-        SetMode(MODE_GALERY);
+        SetMode(MODE_GALLERY);
     }
 
     public override void HandleAdvanceAction()
@@ -133,8 +133,8 @@ public class csExtraMenu : MenuBase
 
         m_iMode = iMode;
 
-        goGalleryPage0.SetActive(m_iMode == MODE_GALERY && m_iPage == 0);
-        goGalleryPage1.SetActive(m_iMode == MODE_GALERY && m_iPage == 1);
+        goGalleryPage0.SetActive(m_iMode == MODE_GALLERY && m_iPage == 0);
+        goGalleryPage1.SetActive(m_iMode == MODE_GALLERY && m_iPage == 1);
 
         goEndingsPage0.SetActive(m_iMode == MODE_ENDINGS && m_iPage == 0);
         goEndingsPage1.SetActive(m_iMode == MODE_ENDINGS && m_iPage == 1);
@@ -142,7 +142,7 @@ public class csExtraMenu : MenuBase
         goPageHL1.SetActive(m_iPage == 0);
         goPageHL2.SetActive(m_iPage == 1);
 
-        goGalleryHL.SetActive(m_iMode == MODE_GALERY);
+        goGalleryHL.SetActive(m_iMode == MODE_GALLERY);
         goEndingsHL.SetActive(m_iMode == MODE_ENDINGS);
 
         print("csExtraMenu::SetMode iMode = " + iMode
@@ -150,7 +150,7 @@ public class csExtraMenu : MenuBase
                 + ", m_arrAvailableEndings = " + string.Join(",", m_arrAvailableEndings));
 
         int i = 0;
-        if (m_iMode == MODE_GALERY)
+        if (m_iMode == MODE_GALLERY)
         {
             for (i = 0; i < arrGalleryDisplay.Length; i++)
             {
@@ -233,21 +233,21 @@ public class csExtraMenu : MenuBase
         // ignored; after the last sprite the overlay closes.
         if (goGalleryOverlay.activeSelf == true)
         {
-            m_activeGaleryOverlay.iStartIdx++;
-            if (m_activeGaleryOverlay.iStartIdx < m_activeGaleryOverlay.arr_sprites.Length)
+            m_activeGalleryOverlay.iStartIdx++;
+            if (m_activeGalleryOverlay.iStartIdx < m_activeGalleryOverlay.arr_sprites.Length)
             {
-                imGalleryOverlay.sprite = m_activeGaleryOverlay.arr_sprites[m_activeGaleryOverlay.iStartIdx];
+                imGalleryOverlay.sprite = m_activeGalleryOverlay.arr_sprites[m_activeGalleryOverlay.iStartIdx];
             }
             else
             {
-                m_activeGaleryOverlay.iStartIdx = 0;
+                m_activeGalleryOverlay.iStartIdx = 0;
                 goGalleryOverlay.SetActive(false);
             }
             return;
         }
 
 
-        if (m_iMode == MODE_GALERY)
+        if (m_iMode == MODE_GALLERY)
         {
             cGalleryDisplay GD = arrGalleryDisplay[Idx];
             if (GD.arr_sprites.Length > 0)
@@ -256,7 +256,7 @@ public class csExtraMenu : MenuBase
                 // The overlay opens at the sprite stored in iStartIdx, which is 0 after a full
                 // pass.
                 imGalleryOverlay.sprite = GD.arr_sprites[GD.iStartIdx];
-                m_activeGaleryOverlay = GD;
+                m_activeGalleryOverlay = GD;
             }
         }
         else if (m_iMode == MODE_ENDINGS)
@@ -273,7 +273,7 @@ public class csExtraMenu : MenuBase
     public void OnBtnGallery()
     {
         m_iPage = 0;
-        SetMode(MODE_GALERY);
+        SetMode(MODE_GALLERY);
     }
 
     public void OnBtnEndings()

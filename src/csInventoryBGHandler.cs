@@ -46,13 +46,13 @@ public class csInventoryBGHandler : MonoBehaviour
     {
         PointerEventData data = new PointerEventData(EventSystem.current);
         data.position = Input.mousePosition;
-        List<RaycastResult> raysastResults = new List<RaycastResult>();
-        EventSystem.current.RaycastAll(data, raysastResults);
-        for (int i = 0; i < raysastResults.Count; i++)
+        List<RaycastResult> raycastResults = new List<RaycastResult>();
+        EventSystem.current.RaycastAll(data, raycastResults);
+        for (int i = 0; i < raycastResults.Count; i++)
         {
             // Matches raycast hits by object name, so any other UI object with the same name also
             // counts as a hit.
-            if (raysastResults[i].gameObject.name == base.name)
+            if (raycastResults[i].gameObject.name == base.name)
             {
                 return true;
             }

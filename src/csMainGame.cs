@@ -299,7 +299,7 @@ public class csMainGame : MonoBehaviour
 		PushGameState(GAME_STATE_BOOTFLOW);
 
 		// event call backs
-		csResolutionTracker.eventResolutinChange.AddListener(onEventResolutionChange);
+		csResolutionTracker.eventResolutionChange.AddListener(onEventResolutionChange);
 
 	}
 
@@ -336,9 +336,9 @@ public class csMainGame : MonoBehaviour
 	}
 
 
-	private void CherckAllHiddenBackgroundsHidden()
+	private void CheckAllHiddenBackgroundsHidden()
 	{
-		print("csMainGame::CherckAllHiddenBackgroundsHidden");
+		print("csMainGame::CheckAllHiddenBackgroundsHidden");
 		for (int i = 0; i < m_csDB.arrMainWorldBGs.Length; i++)
 		{
 			GameObject go = m_csDB.arrMainWorldBGs[i];
@@ -347,7 +347,7 @@ public class csMainGame : MonoBehaviour
 				CanvasGroup cg = go.GetComponent<CanvasGroup>();
 				if (cg && cg.alpha == 0 && go.activeSelf)
 				{
-					print("csMainGame::CherckAllHiddenBackgroundsHidden ***WARNING*** found alpha 0 active! Disabling go = " + go.name);
+					print("csMainGame::CheckAllHiddenBackgroundsHidden ***WARNING*** found alpha 0 active! Disabling go = " + go.name);
 					go.SetActive(false);
 				}
 			}
@@ -1482,7 +1482,7 @@ public class csMainGame : MonoBehaviour
 			fAlphaFadeDuration = BLACK_FG_FADE_SKIP;
 		}
 
-		CherckAllHiddenBackgroundsHidden();
+		CheckAllHiddenBackgroundsHidden();
 
 		print("csMainMenu::FadeEnd fTime = " + fAlphaFadeDuration);
 		SetActiveAndFade(false, goBlocker, "FadeEndEnd", fAlphaFadeDuration);

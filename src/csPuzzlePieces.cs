@@ -253,11 +253,11 @@ public class csPuzzlePieces : csPuzzleBase, IEndDragHandler, IDropHandler
             return;                 // puzzle already open?
 
         csInventory csI = csInventory.GetInstance();
-        string strDragginItem = csI.GetDraggingItem();
-        print("csPuzzlePieces::OnDrop strDraggingItem = " + strDragginItem + ", strItemActivateLock = " + strItemActivateLock);
+        string strDraggingItem = csI.GetDraggingItem();
+        print("csPuzzlePieces::OnDrop strDraggingItem = " + strDraggingItem + ", strItemActivateLock = " + strItemActivateLock);
         // Only the item named by strItemActivateLock opens the puzzle; the world presence entry
         // keeps it open across saves.
-        if (strItemActivateLock == strDragginItem)
+        if (strItemActivateLock == strDraggingItem)
         {
             mainGame.AddWorldPresence("puzzle_oppened_" + name, true);
             Activate(true);
@@ -457,9 +457,9 @@ public class csPuzzlePieces : csPuzzleBase, IEndDragHandler, IDropHandler
 
     //-----------------------------------------------------------------
     // on finite color rotation answer puzzles
-    public void OnClickUps(GameObject goPeice)
+    public void OnClickUps(GameObject goPiece)
     {
-        Vector3 v = goPeice.transform.position;
+        Vector3 v = goPiece.transform.position;
         // Pieces cycle Top2 → Top1 → Top0 → Top2, matched within 10 units; a piece at any other
         // height jumps to Top2.
         if (Mathf.Abs(v.y - m_goPosTop2.transform.position.y) < 10)
@@ -480,16 +480,16 @@ public class csPuzzlePieces : csPuzzleBase, IEndDragHandler, IDropHandler
             v.y = m_goPosTop2.transform.position.y;
 
         }
-        goPeice.transform.position = v;
+        goPiece.transform.position = v;
 
         checkSolution();
 
     }
 
     //-----------------------------------------------------------------
-    public void OnClickDowns(GameObject goPeice)
+    public void OnClickDowns(GameObject goPiece)
     {
-        Vector3 v = goPeice.transform.position;
+        Vector3 v = goPiece.transform.position;
         // Same cycle as OnClickUps, using the bottom row positions.
         if (Mathf.Abs(v.y - m_goBottomTop2.transform.position.y) < 10)
         {
@@ -509,7 +509,7 @@ public class csPuzzlePieces : csPuzzleBase, IEndDragHandler, IDropHandler
             v.y = m_goBottomTop2.transform.position.y;
 
         }
-        goPeice.transform.position = v;
+        goPiece.transform.position = v;
 
         checkSolution();
     }

@@ -9,13 +9,13 @@ using UnityEngine.EventSystems;
 public class csResolutionTracker : UIBehaviour
 {
     [HideInInspector]
-    public static UnityEvent eventResolutinChange = new UnityEvent();
+    public static UnityEvent eventResolutionChange = new UnityEvent();
 
     //--------------------------------------------------------
     protected override void OnRectTransformDimensionsChange()
     {
         print("csResolutionTracker::OnRectTransformDimensionsChange Screen = " + Screen.width + " x " + Screen.height);
         base.OnRectTransformDimensionsChange();
-        eventResolutinChange.Invoke();
+        eventResolutionChange.Invoke();
     }
 }
